@@ -1,0 +1,9 @@
+namespace Intel.DAL.Common.DataTree
+{
+    public enum EBindingType
+    {
+        None    = 0,
+        Data    = 1,
+        Obj     = 2
+    }
+}

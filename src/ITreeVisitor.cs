@@ -1,0 +1,7 @@
+namespace Intel.DAL.Common.DataTree
+{
+    public interface ITreeVisitor
+    {
+        void Visit(TreeNav nav);
+    }
+}

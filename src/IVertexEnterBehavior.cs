@@ -1,0 +1,9 @@
+namespace Intel.DAL.Common.DataTree
+{
+    public interface IVertexEnterBehavior
+    {
+        bool OnEnter(TreeNav nav, TreeVertex vertex);
+
+        IVertexEnterBehavior Clone();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Intel.DAL.Common.DataTree.Tnl
+{
+    public enum ETrinary
+    {
+        Unknown = 0,
+        False,
+        True
+    }
+}

@@ -1,0 +1,193 @@
+namespace Intel.DAL.Common.DataTree
+{
+    using System ;
+    using System.Collections.Concurrent ;
+    using System.Collections.Generic ;
+    using Vertex.Traits ;
+
+    internal static class TreeVertexTags
+    {
+        internal static readonly KeyValuePair < string , string >[ ] EmptyStringPairArray = new KeyValuePair < string , string >[ 0 ] ;
+        internal static readonly string[ ] EmptyStringArray =  new string[ 0 ] ;
+
+        public static bool HasTag ( TagsDictionary tags , string tagKey )
+        {
+            if ( tags == null )
+            {
+                return false ;
+            }
+            return tags.ContainsKey ( tagKey ) ;
+        }
+
+        public static bool TryGetTagValue ( TagsDictionary tags , string tagKey , out string tagValue )
+        {
+            if ( tags != null )
+            {
+                return tags.TryGetValue ( tagKey , out tagValue ) ;
+            }
+            tagValue = null ;
+            return false ;
+        }
+
+        public static IEnumerable < KeyValuePair < string , string > > GetTagsAsKeyValuePairs ( TagsDictionary tags )
+        {
+            if ( tags != null )
+            {
+                var pairs = new KeyValuePair < string , string >[tags.Count] ;
+                var i = 0 ;
+                foreach ( var kvp in tags )
+                {
+                    pairs [ i ++ ] = new KeyValuePair < string , string > ( kvp.Key , kvp.Value ) ;
+                }
+
+                return pairs ;
+            }
+            return EmptyStringPairArray ;
+        }
+
+        public static string[ ] GetTagsAsFlatArray ( TagsDictionary tags )
+        {
+            if ( tags != null )
+            {
+                var pairs = new string[tags.Count << 1] ;
+                var i     = 0 ;
+                foreach ( var kvp in tags )
+                {
+                    pairs [ i ++ ] = kvp.Key ;
+                    pairs [ i ++ ] = kvp.Value ;
+                }
+
+                return pairs ;
+            }
+            return EmptyStringArray ;
+        }
+
+        public static string[ ] GetTagKeys ( TagsDictionary tags )
+        {
+            var keys = new string[tags.Count] ;
+            tags.Keys.CopyTo ( keys , 0 ) ;
+            return keys ;
+        }
+
+        public static void InitTags ( TagsDictionary _tags , Dictionary < string , string > tags )
+        {
+            if ( _tags != null )
+            {
+                _tags.Clear ( ) ;
+            }
+            else
+            {
+                _tags = new TagsDictionary ( ) ;
+            }
+
+            if ( tags != null )
+            {
+                foreach ( var kvp in tags )
+                {
+                    if ( kvp.Value != null )
+                    {
+                        _tags [ kvp.Key ] = kvp.Value ;
+                    }
+                }
+            }
+        }
+
+        public static void SetTag ( TagsDictionary tags , string tagKey , string tagValue )
+        {
+            if ( tagValue != null )
+            {
+                if ( tags == null )
+                {
+                    tags = new TagsDictionary ( ) ;
+                }
+                tags [ tagKey ] = tagValue ;
+            }
+            else
+            {
+                if ( tags != null )
+                {
+                    tags.Remove ( tagKey ) ;
+                }
+            }
+        }
+
+        public static void SetTags ( TagsDictionary tags , IEnumerable < string > tagCommaSepPairs )
+        {
+            var e = tagCommaSepPairs.GetEnumerator ();
+            if ( tags == null )
+            {
+                tags = new TagsDictionary ( ) ;
+            }
+            while ( e.MoveNext ( ) )
+            {
+                var key = e.Current ;
+                if ( ! e.MoveNext ( ) )
+                {
+                    throw new DataTreeException ( "TagCommaSepPairs does not have an even number of strings" ) ;
+                }
+                var value = e.Current ;
+                if ( value != null )
+                {
+                    tags [ key ] = value ;
+                }
+                else
+                {
+                    if ( tags != null )
+                    {
+                        tags.Remove ( key ) ;
+                    }
+                }
+            }
+        }
+
+        public static void SetTags(TagsDictionary _tags, IEnumerable < KeyValuePair < string , string >> tags )
+        {
+            if ( _tags == null )
+            {
+                _tags = new TagsDictionary ( ) ;
+            }
+
+            foreach ( var tagCommaSepPair in tags )
+            {
+                if ( tagCommaSepPair.Value != null )
+                {
+                    _tags [ tagCommaSepPair.Key ] = tagCommaSepPair.Value ;
+                }
+                else if ( _tags != null )
+                {
+                    _tags.Remove ( tagCommaSepPair.Key ) ;
+                }
+            }
+        }
+
+        public static void SetTags ( TagsDictionary tags , IEnumerable<string> keys, IEnumerable<string> values )
+        {
+            var k = keys.GetEnumerator ();
+            var v = values.GetEnumerator ( );
+            if ( tags == null )
+            {
+                tags = new TagsDictionary ( ) ;
+            }
+            while ( k.MoveNext ( ) )
+            {
+                var key = k.Current ;
+                if ( ! v.MoveNext ( ) )
+                {
+                    throw new DataTreeException ( "TagCommaSepPairs does not have an even number of strings" ) ;
+                }
+                var value = v.Current ;
+                if ( value != null )
+                {
+                    tags [ key ] = value ;
+                }
+                else
+                {
+                    if ( tags != null )
+                    {
+                        tags.Remove ( key ) ;
+                    }
+                }
+            }
+        }
+    }
+}

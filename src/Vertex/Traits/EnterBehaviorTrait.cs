@@ -1,0 +1,30 @@
+using Intel.DAL.Common.BinaryUtilities;
+
+namespace Intel.DAL.Common.DataTree.Vertex.Traits
+{
+    internal class EnterBehaviorTrait : VertexWrapper
+    {
+        private readonly IVertexEnterBehavior _behavior;
+
+        public EnterBehaviorTrait(TreeVertex vertex, IVertexEnterBehavior behavior)
+            : base(vertex)
+        {
+            _behavior = behavior;
+        }
+
+        public override TreeVertex CloneVertex(string name, bool subtree)
+        {
+            return new EnterBehaviorTrait(Vertex.CloneVertex(name, subtree), _behavior);
+        }
+
+        internal override bool EnterAbove(TreeNav nav, TreeVertex leavingVertex)
+        {
+            return base.EnterAbove(nav, leavingVertex) && _behavior.OnEnter(nav, this);
+        }
+
+        internal override bool EnterAcross(TreeNav nav, TreeVertex leavingVertex)
+        {
+            return base.EnterAcross(nav, leavingVertex) && _behavior.OnEnter(nav, this);
+        }
+    }
+}
