@@ -14,6 +14,8 @@ namespace Intel.DAL.Common.DataTree
 
         IsShortcutGate                  = 1 << 1,
 
+        IsDataBorrowed                  = 1 << 2,
+
         HasAberrantAccess               = 1 << 4,
 
         HasAberrantAccessWithBinding    = 1 << 5,

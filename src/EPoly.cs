@@ -21,6 +21,11 @@ namespace Intel.DAL.Common.DataTree
         /// <summary>
         /// Supplies or requests Children in extraction
         /// </summary>
-        Children    = 1 << 6
+        Children    = 1 << 6,
+
+        /// <summary>
+        /// The properties a shell keeps of its own: subscripts and offset
+        /// </summary>
+        SubscriptMap = Subscripts | Offset
     }
 }

@@ -10,6 +10,7 @@ namespace Intel.DAL.Common.DataTree
     public enum EShowFormat
     {
         Default         = 0,
+        Subscripts      = 1 << 0,
         Indices         = 1 << 1,
         Value           = 1 << 2,
         Map             = 1 << 3,

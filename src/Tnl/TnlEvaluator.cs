@@ -219,7 +219,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
             object impliedArg = Pop();
             int rightSideEnd = this._opPtr + rightSideOpCount;
-            if (iterateLeftSide == ETrinary.True || (iterateLeftSide == ETrinary.DontCare && impliedArg is IList))
+            if (iterateLeftSide == ETrinary.True || (iterateLeftSide == ETrinary.Unknown && impliedArg is IList))
             {
                 IList list = impliedArg as IList;
                 if (!(impliedArg is IList))
@@ -388,7 +388,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
             if (obj is IList)
             {
-                return obj is IIndexRange ? ETnlType.IndexRange : ETnlType.List;
+                return obj is IIndexRange ? ETnlType.Range : ETnlType.List;
             }
 
             if (obj is BitData)

@@ -22,7 +22,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             if (token == null) throw new DataTreeTnlException("Internal Lexing Error: token is not a TnlTokenNodeName.");
             matcher = token.Matcher;
             dot = token.Dot;
-            resultType = (matcher.IsList || dot != ETnlDot.No) ? ETnlType.List : ETnlType.Node;
+            resultType = (matcher.IsList || dot != ETnlDot.None) ? ETnlType.List : ETnlType.Node;
         }
         #endregion
 

@@ -27,7 +27,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             if (token == null) throw new DataTreeTnlException(new Exception("Internal Lexing Error: token is not a TnlTokenNodeName."));
             matcher = new TnlFindMatcherPredicateAndName(null, null, token.Matcher);
             dot = token.Dot;
-            resultType = (token.Matcher.IsList || dot != ETnlDot.No) ? ETnlType.List : ETnlType.Node;
+            resultType = (token.Matcher.IsList || dot != ETnlDot.None) ? ETnlType.List : ETnlType.Node;
             arity = token.Arity;
         }
         #endregion

@@ -225,8 +225,8 @@ namespace Intel.DAL.Common.DataTree.Vertex
         if (IsPetrified)
           throw new DataTreePetrifiedException("Aberrant Access flags");
 
-        _flags = (_flags & ~(EMetaFlags.AberrantAccessOffline | EMetaFlags.AberrantAccessOnline))
-                          | ((EMetaFlags)((uint)value << 4) & (EMetaFlags.AberrantAccessOffline | EMetaFlags.AberrantAccessOnline));
+        _flags = (_flags & ~(EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding))
+                          | ((EMetaFlags)((uint)value << 4) & (EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding));
       }
     }
 
@@ -238,8 +238,10 @@ namespace Intel.DAL.Common.DataTree.Vertex
         if (IsPetrified)
           throw new DataTreePetrifiedException("polymorphism flags");
 
-        _flags = (_flags & ~(EMetaFlags.PolyOffline | EMetaFlags.PolyOnline))
-                          | ((EMetaFlags)((uint)value << 9) & (EMetaFlags.PolyOffline | EMetaFlags.PolyOnline));
+        const EMetaFlags polyFlags = EMetaFlags.HasPolymorphicAberrantAccess | EMetaFlags.HasPolymorphicCustomId
+                          | EMetaFlags.HasPolymorphicOffset | EMetaFlags.HasPolymorphicSize | EMetaFlags.HasPolymorphicSubscripts
+                          | EMetaFlags.HasPolymorphicTags | EMetaFlags.HasPolymorphicChildren;
+        _flags = (_flags & ~polyFlags) | ((EMetaFlags)((uint)value << 9) & polyFlags);
       }
     }
 
@@ -713,6 +715,11 @@ namespace Intel.DAL.Common.DataTree.Vertex
     internal override void Write(TreeNav nav, DataStore data)
     {
       nav.Write(data);
+    }
+
+    internal override void Write(TreeNav nav, DataStore data, IndexList indices)
+    {
+      nav.Write(data, indices);
     }
 
     internal override bool EnterAbove(TreeNav nav, TreeVertex leavingVertex)

@@ -70,7 +70,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Polymorphism {
     }
 
     internal class VertexShellPolyProps : VertexShell {
-        private readonly PolyProp[] _polyProps = new PolyProp[(int)EPolyReactance.PolyReactanceCount];
+        private readonly PolyProp[] _polyProps = new PolyProp[Constants.PolyReactanceCount];
 
         public VertexShellPolyProps(TreeVertex vertex)
             : base(vertex) {
@@ -88,7 +88,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Polymorphism {
         }
 
         internal override int GetCustomId(TreeNav nav) {
-            PolyProp customIdProp = _polyProps[(int)EPolyReactance.CustomID];
+            PolyProp customIdProp = _polyProps[(int)EPolyReactance.CustomId];
             if (customIdProp == null) {
                 throw new DataTreeException("Navigator trying to resolve polymorphic custom id, but vertex is not setup for it");
             }
