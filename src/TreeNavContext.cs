@@ -82,7 +82,7 @@ namespace Intel.DAL.Common.DataTree
 
             foreach (TreeNavContext context in contexts)
             {
-                if (_frames != null)
+                if (context._frames != null)
                 {
                     throw new DataTreeException("Merging DataTree contexts which have multiple frames is not supported");
                 }
@@ -130,15 +130,17 @@ namespace Intel.DAL.Common.DataTree
         {
             int bindingIndex = GetNextAvailableBindingIndex();
             int newDataIndex = AddEntryToBindingTable(bindable, bindingIndex, offset);
-            if (_frames != null)
-            {
-                AreIndicesSameBindingType(bindingIndex, newDataIndex);
-            }
 
             // add binding data to list
             // ReSharper disable PossibleNullReferenceException
             PutBoundDataInFrame(newDataIndex, data, frame);
             // ReSharper restore PossibleNullReferenceException
+
+            // the frame descriptor must cover the new data for implicit frame navigation
+            if (_frames != null)
+            {
+                RefreshFrameDescriptor();
+            }
         }
 
         /// <summary>
@@ -296,9 +298,9 @@ namespace Intel.DAL.Common.DataTree
                     // expand other frames for implicit frame navigation
                     if (_frames != null)
                     {
-                        for (int skipIndex = 1; skipIndex < index; skipIndex++)
+                        for (int skipIndex = 1; skipIndex < _frames.Count; skipIndex++)
                         {
-                            _frames[skipIndex].Add(null); // implicit bind, will add an actual pointer to the non-zero frame data store when and if the data is accessed.
+                            _frames[skipIndex]?.Add(null); // implicit bind, will add an actual pointer to the non-zero frame data store when and if the data is accessed.
                         }
                     }
 
@@ -316,35 +318,26 @@ namespace Intel.DAL.Common.DataTree
             }
             else
             {
-                if (frameNumber >= _frames.Count)
+                if (_frames == null || frameNumber >= _frames.Count)
                 {
                     AddFrame(frameNumber);
                 }
 
-                // set data for given frame; we don't have to worry about frames that are less than 'frameNumber - 1',
-                // because those frames can consume the data implicitly
+                // set data for given frame; the other frames take the index implicitly, padded with nulls
+                // when and if the data is accessed
                 if (index == _frameZero.Count)
                 {
-                    for (int frameIndex = 0; frameIndex < _frames.Count; frameIndex++)
-                    {
-                        if (frameIndex != frameNumber)
-                        {
-                            // as above, implicit bind for other frames
-                            _frames[frameIndex].Add(null);
-                        }
-                        else
-                        {
-                            _frameZero.Add(data);
-                        }
-                    }
+                    _frameZero.Add(null);
                 }
-                else
+                List<DataStore> frameData = _frames[frameNumber] ?? (_frames[frameNumber] = new List<DataStore>());
+                while (frameData.Count <= index)
                 {
-                    _frames[frameNumber][index] = data;
-                    if ((object)_frameHoleTracker != null)
-                    {
-                        _frameHoleTracker.SetBitOff(index);
-                    }
+                    frameData.Add(null);
+                }
+                frameData[index] = data;
+                if ((object)_frameHoleTracker != null)
+                {
+                    _frameHoleTracker.SetBitOff(index);
                 }
             }
         }

@@ -338,6 +338,8 @@ namespace Intel.DAL.Common.DataTree.Tnl {
         }
 
         private static bool AnyMatches(IEnumerable<TnlFindMatcherName> matchers, string expression) {
+            // a vertex without an element (or a tag without a value) has nothing to match
+            if (expression == null) return false;
             foreach (var matcher in matchers) {
                 if (matcher.Match(expression))
                     return true;

@@ -163,6 +163,9 @@ namespace Intel.DAL.Common.DataTree.Tnl
                 int start = index;
                 ETnlDot dot = ReadDot();
                 TnlToken right = dot == ETnlDot.None ? ParseSlice() : ParsePostfix(ParseName(dot, str.Substring(start, index - start)));
+                // a cast converts the compiler's implied argument, so x.^num casts x's value through $
+                if (right.Id == TnlParserConstants.Cast)
+                    right = new TnlToken(TnlParserConstants.Dot, ".", new TnlToken(TnlParserConstants.ImpliedArgument, "$"), right);
                 left = new TnlToken(TnlParserConstants.Dot, ".", left, right);
                 SkipWhitespace();
             }

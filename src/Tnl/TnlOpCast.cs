@@ -443,13 +443,13 @@ namespace Intel.DAL.Common.DataTree.Tnl
                     {
                         throw new TnlCastBadInputException(ETnlType.Str, ETnlType.Bool);
                     }
-                    return toConvertBool;
+                    return toConvertBool.Length > 0;
 
                 case STR_TO_NUMBER:
                     string toConvertNumber = obj as string;
                     if (!(obj is string))
                     {
-                        throw new TnlCastBadInputException(ETnlType.Str, ETnlType.Bool);
+                        throw new TnlCastBadInputException(ETnlType.Str, ETnlType.Number);
                     }
                     return new BitData(toConvertNumber);
                 default:

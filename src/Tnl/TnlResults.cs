@@ -61,7 +61,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
         public TnlResultNode(TreeNav nav) { _nav = nav; }
 
         public override ETnlType ResultType { get { return ETnlType.Node; } }
-        public override string AsStr { get { return _nav == null ? null : _nav.Path; } }
+        public override string AsStr { get { return _nav == null ? null : _nav.GetPath(-1, true); } }
         public override object AsObj { get { return _nav; } }
         public override TreeNav AsNode { get { return _nav; } }
     }

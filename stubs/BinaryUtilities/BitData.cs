@@ -206,7 +206,7 @@ namespace Intel.DAL.Common.BinaryUtilities
             BigInteger a = (AsBitData(cbdSrcA)._value >> o4SrcAOffset) & Mask(o4SrcASize);
             BigInteger b = (AsBitData(cbdSrcB)._value >> o4SrcBOffset) & Mask(o4SrcBSize);
             BigInteger r = eboType == EBitwiseOperation.And ? a & b : eboType == EBitwiseOperation.Or ? a | b : a ^ b;
-            Write(new BitData(o4DstSize, r), o4DstOffset, o4DstSize);
+            Write(new BitData(o4DstSize, r), (long)o4DstOffset, o4DstSize);
         }
 
         public override byte[] ReadByteArray(int bitOffset, int byteCount)
@@ -290,14 +290,14 @@ namespace Intel.DAL.Common.BinaryUtilities
         public void ShiftLeft(int bitOffset, int bitSize, int count)
         {
             BitData window = (BitData)Read(bitOffset, bitSize);
-            Write(new BitData(bitSize, window._value << count), bitOffset, bitSize);
+            Write(new BitData(bitSize, window._value << count), (long)bitOffset, bitSize);
         }
 
         /// <summary>Shifts the window's bits toward lower bits (logical), in place.</summary>
         public void ShiftRight(int bitOffset, int bitSize, int count)
         {
             BitData window = (BitData)Read(bitOffset, bitSize);
-            Write(new BitData(bitSize, window._value >> count), bitOffset, bitSize);
+            Write(new BitData(bitSize, window._value >> count), (long)bitOffset, bitSize);
         }
 
         /// <summary>Compares by unsigned value, ignoring width.</summary>

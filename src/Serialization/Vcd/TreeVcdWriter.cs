@@ -74,6 +74,8 @@ namespace Intel.DAL.Common.DataTree.Serialization.Vcd
                 writer.WriteLine("$upscope $end");
             }
 
+            writer.WriteLine("$enddefinitions $end");
+
             if (builder.Length > 0)
             {
                 writer.WriteLine("#0");

@@ -87,7 +87,9 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         /// <returns>A <see cref="DataTree.TreeNav"/> object that represents the parsed XML.</returns>
         public TreeNav ReadFromXml(Stream stream)
         {
-            using (var reader = XmlReader.Create(stream))
+            var settings = new XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true };
+
+            using (var reader = XmlReader.Create(stream, settings))
             {
                 return ReadFromXml(reader);
             }

@@ -249,17 +249,30 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
         private static bool WriteValue(TreeNav nav, XmlWriter writer)
         {
-            var val = nav.Read();
+            // an array holds a value for each subscript, written with its ancestry
+            nav = nav.CloneNav();
+            bool isArray = nav.Subscripts != null && nav.MoveToFirstSubscript();
+            bool written = false;
 
-            if (val != null)
+            do
             {
-                writer.WriteStartElement("_value");
-                writer.WriteAttributeString("data", val.ToHex());
-                writer.WriteEndElement();
-                return true;
-            }
+                var val = nav.Read();
 
-            return false;
+                if (val != null)
+                {
+                    writer.WriteStartElement("_value");
+                    writer.WriteAttributeString("data", val.ToHex());
+                    if (isArray)
+                    {
+                        writer.WriteAttributeString("ancestry", nav.Id);
+                    }
+                    writer.WriteEndElement();
+                    written = true;
+                }
+            }
+            while (isArray && nav.MoveToNextSubscript());
+
+            return written;
         }
 
         private static void WriteObj(TreeNav nav, XmlWriter writer)

@@ -19,12 +19,12 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         internal override bool EnterAbove(TreeNav nav, TreeVertex leavingVertex)
         {
-            return base.EnterAbove(nav, leavingVertex) && _behavior.OnEnter(nav, this);
+            return _behavior.OnEnter(nav, this) && base.EnterAbove(nav, leavingVertex);
         }
 
         internal override bool EnterAcross(TreeNav nav, TreeVertex leavingVertex)
         {
-            return base.EnterAcross(nav, leavingVertex) && _behavior.OnEnter(nav, this);
+            return _behavior.OnEnter(nav, this) && base.EnterAcross(nav, leavingVertex);
         }
     }
 }

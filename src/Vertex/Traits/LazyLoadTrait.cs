@@ -202,6 +202,21 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
         /// Gets a tag value of the specified key from this vertex.
         /// </summary>
         /// <param name="tag">The key to look for.</param>
+        /// <returns>The value associated with tag.</returns>
+        public override string GetTagValue(string tag)
+        {
+            if ((_deferProps & ELazyLoadDeferProps.Tags) != 0)
+            {
+                Load();
+                return _loadedVertex.GetTagValue(tag);
+            }
+            return base.GetTagValue(tag);
+        }
+
+        /// <summary>
+        /// Gets a tag value of the specified key from this vertex.
+        /// </summary>
+        /// <param name="tag">The key to look for.</param>
         /// <param name="val">The value associated with tag, or null if tag doesn't exist.</param>
         /// <returns>True if the tag exists.</returns>
         public override bool TryGetTagValue(string tag, out string val)
