@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Intel.DAL.Common.BinaryUtilities;
+using Intel.DAL.Common.DataTree;
+using Xunit;
+
+namespace DataTree.Tests
+{
+    /// <summary>J1-J6: build and navigate, arrays, bits, contexts and frames, value enumerations, tags.</summary>
+    public class TreeJobTests
+    {
+        private static readonly TreeFactory F = TreeFactory.Default;
+
+        [Fact]
+        public void J1_BuildInCodeAndNavigate()
+        {
+            TreeVertex root = F.CreateVertex("root", 16, 0);
+            TreeVertex a = F.CreateVertex("a", "block");
+            TreeVertex g = F.CreateVertex(new TreeVertexDescriptor
+            {
+                Name = "g", Size = 8, Offset = 8, Indices = new IndexListStandard("15:8"), Element = "reg", CustomId = 7,
+                IsShortcutGate = true
+            });
+            root.AddChild(a);
+            root.AddChild(g);
+            a.AddChild(F.CreateVertex("x"));
+            a.AddChild(F.CreateVertex("y", 4, 4));
+
+            TreeNav nav = new TreeNav(root);
+            Assert.True(nav.MoveToFirstChild());
+            Assert.Equal("a", nav.Id);
+            Assert.Equal("block", nav.Element);
+            Assert.True(nav.MoveToChild("y"));
+            Assert.Equal("a.y", nav.Path);
+            Assert.Equal("root.a.y", nav.GetPath(-1, true));
+            Assert.Equal("a.y", nav.GetPathFrom("root"));
+            Assert.Equal(2, nav.Depth);
+            Assert.True(nav.MoveToPrevSibling());
+            Assert.Equal("x", nav.Id);
+            Assert.True(nav.MoveToParent());
+            Assert.True(nav.MoveToNextSiblingVertex());
+            Assert.Equal("15:8", nav.Indices);
+            Assert.Equal(7, nav.CustomId);
+            Assert.True(nav.IsShortcutGate);
+            nav.MoveToRoot();
+            Assert.Equal("root", nav.Id);
+
+            List<string> order = new List<string>();
+            int depth = 0;
+            while (nav.MoveToNextDepthFirst(ref depth))
+                order.Add(nav.Id + "@" + depth);
+            Assert.Equal(new[] { "a@1", "x@2", "y@2", "g@1" }, order);
+
+            Assert.True(root.ReplaceChild(1, F.CreateVertex("h", 8, 8)));
+            Assert.True(root.RemoveChild(a));
+            TreeNav after = new TreeNav(root);
+            Assert.True(after.MoveToFirstChild());
+            Assert.Equal("h", after.Id);
+            Assert.False(after.MoveToNextSiblingVertex());
+        }
+
+        [Fact]
+        public void J2_ArraysPlaceElementIAtOffsetPlusPositionTimesSize()
+        {
+            TreeNav nav = Trees.Bound(0xB400);
+            Assert.True(nav.MoveToChild("r[2]"));
+            Assert.Equal(2, nav.CurrentSubscript);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, nav.Subscripts.ToArray());
+            // 0xB4 at bit 8 is 10 11 01 00: r[0]=0, r[1]=1, r[2]=3, r[3]=2
+            Assert.Equal(3u, Trees.Value(nav.Read()));
+            Assert.True(nav.MoveToNextSubscript());
+            Assert.Equal("r[3]", nav.Id);
+            Assert.Equal(2u, Trees.Value(nav.Read()));
+            Assert.False(nav.MoveToNextSubscript());
+            Assert.True(nav.MoveToPrevSubscript());
+            Assert.True(nav.TrySetCurrentSubscript(1));
+            Assert.Equal(1u, Trees.Value(nav.Read()));
+            Assert.False(nav.TrySetCurrentSubscript(9));
+
+            TreeNav root = Trees.Bound();
+            Assert.True(root.HasChild("r[3]"));
+            Assert.False(root.HasChild("r[4]"));
+        }
+
+        [Fact]
+        public void J2_DescendingSubscriptsReverseThePositions()
+        {
+            TreeVertex root = F.CreateVertex("root", 8, 0);
+            root.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "e", Size = 4, Offset = 0, Subscripts = new IndexListStandard("0:1") }));
+            TreeNav nav = new TreeNav(root, new TreeNavContext());
+            nav.Bind(new BitData(8, 0x21), 0);
+            // "0:1" puts subscript 1 at position 0
+            Assert.Equal(1u, Trees.Value(nav.Read("e[0]")) >> 1);
+            Assert.Equal(1u, Trees.Value(nav.Read("e[1]")));
+        }
+
+        [Fact]
+        public void J3_ReadAndWriteBits()
+        {
+            TreeNav nav = Trees.Bound();
+            Assert.Equal(0x1234u, Trees.Value(nav.Read()));
+            Assert.Equal(0x34u, Trees.Value(nav.Read("a")));
+            Assert.Equal(0x3u, Trees.Value(nav.Read("a.my_y")));
+
+            nav.Write(new BitData(4, 0xF), "a.x");
+            Assert.Equal(0x123Fu, Trees.Value(nav.Read()));
+
+            // bits are read and written in request order
+            Assert.Equal(0x3u, Trees.Value(nav.Read(new IndexListStandard("0:1"))));
+            nav.Write(new BitData(2, 0x1), new IndexListStandard("15,14"));
+            Assert.Equal(0x523Fu, Trees.Value(nav.Read()));
+            Assert.Equal(0x1u, Trees.Value(nav.Read("a.my_y", new IndexListStandard("2:1"))));
+
+            TreeNav x = nav.FindFirst("a.x");
+            x.CurrentIndices = new IndexListStandard("1:0");
+            Assert.Equal(0x3u, Trees.Value(x.Read()));
+            Assert.True(x.HasValue);
+            Assert.False(x.TryGetBoundData(out DataStore _, out long _));
+            Assert.True(nav.TryGetBoundData(out DataStore bound, out long offset));
+            Assert.Equal(0L, offset);
+            Assert.Equal(0x523Fu, Trees.Value(bound));
+        }
+
+        [Fact]
+        public void J3_WithoutBindingReadAssemblesAndWriteSpreads()
+        {
+            TreeNav nav = new TreeNav(Trees.Build(), new TreeNavContext());
+            TreeNav a = nav.FindFirst("a");
+            nav.FindFirst("a.x").Bind(new BitData(4, 0x2), 0);
+            Assert.Null(a.Read());
+            nav.FindFirst("a.my_y").Bind(new BitData(4, 0x9), 0);
+            Assert.Equal(0x92u, Trees.Value(a.Read()));
+
+            a.Write(new BitData(8, 0x5C));
+            Assert.Equal(0xCu, Trees.Value(nav.Read("a.x")));
+            Assert.Equal(0x5u, Trees.Value(nav.Read("a.my_y")));
+        }
+
+        [Fact]
+        public void J3_MapsScatterTheBitsOfANode()
+        {
+            TreeVertex root = F.CreateVertex("root", 16, 0);
+            root.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "c", Size = 4, Map = new IndexListStandard("15,13,11,9") }));
+            TreeNav nav = new TreeNav(root, new TreeNavContext());
+            nav.Bind(new BitData(16, 0xABCD), 0);
+            TreeNav c = nav.FindFirst("c");
+            Assert.Equal(0xFu, Trees.Value(c.Read()));
+            c.Write(new BitData(4, 0x2));
+            Assert.Equal(0x09CDu, Trees.Value(nav.Read()));
+        }
+
+        [Fact]
+        public void J3_WidthOfWrittenDataAndBoundData()
+        {
+            TreeNav nav = Trees.Bound();
+            TreeNav a = nav.FindFirst("a");
+            // a narrower value fills all of the node
+            a.Write(new BitData(4, 0x1));
+            Assert.Equal(0x01u, Trees.Value(a.Read()));
+            // a wider value is taken while its set bits fit
+            a.Write(new BitData(32, 0x7F));
+            Assert.Equal(0x7Fu, Trees.Value(a.Read()));
+            Assert.Throws<DataTreeException>(() => a.Write(new BitData(16, 0x100)));
+
+            TreeNav fresh = new TreeNav(Trees.Build(), new TreeNavContext());
+            Assert.Throws<DataTreeException>(() => fresh.Bind(new BitData(8, 0), 0));
+            Assert.Throws<DataTreeException>(() => fresh.Bind(new BitData(16, 0), 4));
+            Assert.Throws<DataTreeException>(() => new TreeNav(Trees.Build()).Bind(new BitData(16, 0), 0));
+        }
+
+        [Fact]
+        public void J3_TranslatesNonTrivialIndices()
+        {
+            TreeVertex root = F.CreateVertex("root", 16, 0);
+            root.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "w", Size = 8, Offset = 8, Indices = new IndexListStandard("15:8") }));
+            TreeNav nav = new TreeNav(root, new TreeNavContext());
+            nav.Bind(new BitData(16, 0xA500), 0);
+            TreeNav w = nav.FindFirst("w");
+            Assert.Equal(0xAu, Trees.Value(w.Read(new IndexListStandard("15:12"))));
+            Assert.Throws<DataTreeException>(() => w.Read(new IndexListStandard("3:0")));
+            Assert.Throws<DataTreeException>(() => nav.FindFirst("w").CurrentIndices = new IndexListStandard("7:0"));
+        }
+
+        [Fact]
+        public void J4_FramesHoldTheirOwnDataAndObjectsComeBack()
+        {
+            TreeNavContext context = new TreeNavContext();
+            TreeNav nav = new TreeNav(Trees.Build(), context);
+            nav.Bind(new BitData(16, 0x1234), 0);
+
+            nav.CurrentFrame = 1;
+            nav.Write(new BitData(16, 0xBEEF));
+            Assert.Equal(0xBEEFu, Trees.Value(nav.Read()));
+            Assert.Equal(0xEFu, Trees.Value(nav.Read("a")));
+            nav.CurrentFrame = 0;
+            Assert.Equal(0x1234u, Trees.Value(nav.Read()));
+
+            TreeNav second = new TreeNav(nav.BindingVertex, context) { CurrentFrame = 2 };
+            second.Bind(new BitData(16, 0x5555), 0);
+            Assert.Equal(0x5555u, Trees.Value(second.Read()));
+            Assert.Equal(0x1234u, Trees.Value(nav.Read()));
+
+            TreeNav x = nav.FindFirst("a.x");
+            object payload = new object();
+            x.BindObj(payload);
+            Assert.Equal(EBindingType.Obj, x.HasBinding);
+            Assert.Same(payload, x.ReadObj());
+            Assert.True(x.Unbind());
+            Assert.Equal(EBindingType.None, x.HasBinding);
+            Assert.Equal(0x4u, Trees.Value(x.Read()));
+            Assert.Equal(EBindingType.Data, nav.HasBinding);
+        }
+
+        [Fact]
+        public void J4_ReadingAFrameThatDoesNotExistThrows()
+        {
+            TreeNav nav = Trees.Bound();
+            nav.CurrentFrame = 3;
+            Assert.Throws<DataTreeException>(() => nav.Read());
+        }
+
+        [Fact]
+        public void J5_ValueEnumerationsTranslateBothWays()
+        {
+            TreeNav nav = TreeFactory.Default.CreateTreeFromXml(Trees.ChipXml);
+            Assert.Equal("RUN", nav.ReadValEnum("ctrl.mode"));
+            nav.WriteValEnum("SLEEP", "ctrl.mode");
+            Assert.Equal(0x2u, Trees.Value(nav.Read("ctrl.mode")));
+            Assert.Equal(0x5Cu, Trees.Value(nav.Read("ctrl")));
+            Assert.Throws<DataTreeException>(() => nav.WriteValEnum("NOPE", "ctrl.mode"));
+
+            ValEnums plain = nav.FindFirst("ctrl.mode").ValEnums;
+            Assert.Equal("RUN", plain.TranslateValue(new BitData(32, 1)));
+            Assert.True(plain.TryTranslateValue(new BitData(2, 0), out string name, out string _));
+            Assert.Equal("IDLE", name);
+            Assert.False(plain.TryTranslateValue(new BitData(2, 3), out _, out _));
+            Assert.Equal(0x2u, Trees.Value(plain.TranslateString("SLEEP")));
+            Assert.Null(plain.TranslateString("sleep"));
+            Assert.Equal(new[] { "IDLE", "RUN", "SLEEP" }, plain.GetEnumStrings());
+        }
+
+        [Fact]
+        public void J5_FlagsEnumerationsNameEverySetFlag()
+        {
+            ValEnums flags = new ValEnums(new Dictionary<BitData, ValEnumEntry>
+            {
+                { new BitData(4, 0), new ValEnumEntry { EnumString = "NONE" } },
+                { new BitData(4, 1), new ValEnumEntry { EnumString = "A" } },
+                { new BitData(4, 4), new ValEnumEntry { EnumString = "C" } },
+            }, "flags", true);
+            Assert.True(flags.TryTranslateFlagsValue(new BitData(4, 5), out List<string> names, out _));
+            Assert.Equal(new[] { "A", "C" }, names);
+            Assert.True(flags.TryTranslateFlagsValue(new BitData(4, 0), out names, out _));
+            Assert.Equal(new[] { "NONE" }, names);
+            // with no named flag set, the zero entry names the value
+            Assert.True(flags.TryTranslateFlagsValue(new BitData(4, 2), out names, out _));
+            Assert.Equal(new[] { "NONE" }, names);
+        }
+
+        [Fact]
+        public void J6_TagsAreCaseInsensitiveAndDescriptionIsATag()
+        {
+            TreeNav nav = Trees.Bound();
+            TreeNav r = nav.FindFirst("r");
+            Assert.True(r.HasTag("K"));
+            Assert.Equal("v", r.GetTagValue("k"));
+            Assert.Equal("arr", r.Description);
+            Assert.Equal(new[] { "k", "_description" }, r.GetTagKeys());
+            Assert.Equal(new[] { "k", "v", "_description", "arr" }, r.GetTagsAsFlatArray());
+
+            r.SetTag("unit", "c0");
+            r.SetTag("K", null);
+            Assert.False(r.HasTag("k"));
+            Assert.True(r.TryGetTagValue("UNIT", out string unit));
+            Assert.Equal("c0", unit);
+            r.Description = "changed";
+            Assert.Equal("changed", r.GetTagValue("_description"));
+
+            TreeVertex vertex = nav.FindFirst("a").BindingVertex;
+            vertex.SetTags(new[] { "p", "1", "q", "2" });
+            Assert.Equal(new[] { "p", "q" }, vertex.GetTagKeys());
+            vertex.InitTags(new Dictionary<string, string> { { "only", "x" } });
+            Assert.Equal(new[] { new KeyValuePair<string, string>("only", "x") }, vertex.GetTagsAsKeyValuePairs());
+        }
+
+        [Fact]
+        public void J6_BorrowedShellRefusesTagWrites()
+        {
+            TreeVertex shell = F.CreateBorrowedVertex(Trees.Build());
+            Assert.ThrowsAny<DataTreeException>(() => shell.SetTag("k", "v"));
+        }
+    }
+}
