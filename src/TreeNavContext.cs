@@ -612,7 +612,7 @@ namespace Intel.DAL.Common.DataTree
             }
 
             // implicit frame bind (reading data that doesn't exist in our frame, we defer to expliclit frame bind preceded us)
-            if (_frames[frame] == null || _frames[frame].Count <= bindingIndex)
+            if (_frames[frame] == null || _frames[frame].Count <= bindingIndex || _frames[frame][bindingIndex] == null)
             {
                 AddFrameBindingIndexForData(frame, bindingIndex);
             }

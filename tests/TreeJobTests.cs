@@ -213,11 +213,36 @@ namespace DataTree.Tests
         }
 
         [Fact]
-        public void J4_ReadingAFrameThatDoesNotExistThrows()
+        public void J4_DataBoundAfterFramesExistGetsFramesToo()
+        {
+            TreeNavContext context = new TreeNavContext();
+            TreeVertex root = Trees.Build();
+            TreeNav a = new TreeNav(root, context).FindFirst("a");
+            a.Bind(new BitData(8, 0x11), 0);
+            a.CurrentFrame = 1;
+            a.Write(new BitData(8, 0x22));
+
+            TreeNav r = new TreeNav(root, context).FindFirst("r");
+            r.Bind(new BitData(2, 0x1), 0);
+            r.CurrentFrame = 1;
+            r.Write(new BitData(2, 0x2));
+            Assert.Equal(0x2u, Trees.Value(r.Read()));
+            Assert.Equal(0x22u, Trees.Value(a.Read()));
+            r.CurrentFrame = 0;
+            Assert.Equal(0x1u, Trees.Value(r.Read()));
+        }
+
+        [Fact]
+        public void J4_MissingFramesAndMergedFramesAreRefused()
         {
             TreeNav nav = Trees.Bound();
             nav.CurrentFrame = 3;
             Assert.Throws<DataTreeException>(() => nav.Read());
+
+            TreeNav framed = Trees.Bound();
+            framed.CurrentFrame = 1;
+            framed.Write(new BitData(16, 0));
+            Assert.Throws<DataTreeException>(() => F.CreateMergedTree(new List<TreeNav> { Trees.Bound(), framed }, "m"));
         }
 
         [Fact]
