@@ -87,6 +87,7 @@ namespace DataTree.Tests
             Assert.Equal("List (0x00000005, 0x00000007)", Eval(nav, "(5, 6, 7)[0,2]"));
             Assert.Equal("Number 0x00000001", Eval(nav, "(10, 20, 30)[== 20]"));
             Assert.Equal("Str b", Eval(nav, "\"abc\"[1]"));
+            Assert.Equal("Str a\"b", Eval(nav, "'a\"b\"'[2:0]"));
             Assert.Equal("Number 0x1", Eval(nav, "cpu.fan.^value[2:1]"));
             Assert.Equal("Node sys.cpu.fan", Eval(nav, "cpu.fan(1:0)"));
         }
@@ -100,6 +101,7 @@ namespace DataTree.Tests
             Assert.Equal("Node sys.cpu.core[1].status", Eval(nav, "cpu.core[1].status"));
             Assert.Equal("List (sys.cpu.core[1], sys.cpu.core[0])", Eval(nav, "cpu.core[:]"));
             Assert.Equal("List (sys.cpu.core[1].status, sys.cpu.core[0].status)", Eval(nav, "cpu.:status"));
+            Assert.Equal("List (sys.cpu.core[1].status, sys.cpu.core[0].status)", Eval(nav, "cpu.::status"));
             Assert.Equal("Str fan", Eval(nav, "cpu.f`n.^name"));
             Assert.Equal("Str fan", Eval(nav, "*.fa*.^name"));
             Assert.Equal("Node sys.mem.status", Eval(nav, "status{^value == 1}"));
