@@ -95,11 +95,6 @@ namespace Intel.DAL.Common.DataTree.Tnl
         public int Arity { get { return _children.Count; } }
 
         public IEnumerable<TnlToken> Children { get { return _children; } }
-
-        public override string ToString()
-        {
-            return Arity == 0 ? Name : Name + "(" + string.Join(", ", _children) + ")";
-        }
     }
 
     public class TnlTokenNodeName : TnlToken
