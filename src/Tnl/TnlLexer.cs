@@ -127,17 +127,21 @@ namespace Intel.DAL.Common.DataTree.Tnl
             bool nary = level == ETnlOpPrecedence.Comma || level == ETnlOpPrecedence.Semicolon;
             List<TnlToken> items = new List<TnlToken> { left };
             string op;
+            string separator = null;
             while ((op = PeekOperator()) != null && Binary[op].Level == level)
             {
                 index += op.Length;
                 TnlToken right = Parse(level - 1);
                 if (nary)
+                {
+                    separator = op;
                     items.Add(right);
+                }
                 else
                     left = new TnlToken(Binary[op].Id, op, left, right);
             }
-            if (nary && items.Count > 1)
-                return new TnlToken(Binary[level == ETnlOpPrecedence.Comma ? "," : ";"].Id, level == ETnlOpPrecedence.Comma ? "," : ";", items.ToArray());
+            if (separator != null)
+                return new TnlToken(Binary[separator].Id, separator, items.ToArray());
             return left;
         }
 

@@ -22,6 +22,9 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         private Dictionary<string, TreeXmlNode> _nodesWithXmlIds;
         private readonly bool _legacy;
 
+        // text and streams are read alike: indentation and comments carry nothing
+        private static readonly XmlReaderSettings ReaderSettings = new XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true };
+
         private static readonly HashSet<string> SpecialKeywords = new HashSet<string> { "_value", "_tag", "_valenum", "_valenums", "_valflag", "_valflags", "_text", "_borrow", "_description" };
 
         public TreeXmlReader(bool legacy)
@@ -38,9 +41,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         /// <returns>A DataTree.TreeNav object that represents the parsed XML.</returns>
         public TreeNav ReadFromXml(string xml)
         {
-            var settings = new XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true };
-
-            return ReadFromXml(XmlReader.Create(new StringReader(xml), settings));
+            return ReadFromXml(XmlReader.Create(new StringReader(xml), ReaderSettings));
         }
 
         public TreeNav ReadFromXml(XmlReader reader)
@@ -87,9 +88,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         /// <returns>A <see cref="DataTree.TreeNav"/> object that represents the parsed XML.</returns>
         public TreeNav ReadFromXml(Stream stream)
         {
-            var settings = new XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true };
-
-            using (var reader = XmlReader.Create(stream, settings))
+            using (var reader = XmlReader.Create(stream, ReaderSettings))
             {
                 return ReadFromXml(reader);
             }
@@ -297,8 +296,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                     {
                         XmlReader tempReader = _reader;
 
-                        var settings = new XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true };
-                        _reader = XmlReader.Create(new StringReader(val), settings);
+                        _reader = XmlReader.Create(new StringReader(val), ReaderSettings);
                         _nodeStack.Pop();
                         Parse();
                         _nodeStack.Push(_lastNode);
