@@ -1912,8 +1912,9 @@ namespace Intel.DAL.Common.DataTree
             if (MoveToChildVertex(child))
             {
                 // After entering, _vertex is the child, so the requested subscript is applied to
-                // the child.
-                _vertex.TrySubscriptNew(this, subscript, true);
+                // the child; a subscript below 0 is ignored.
+                if (subscript >= 0)
+                    _vertex.TrySubscriptNew(this, subscript, true);
                 return true;
             }
             return false;
@@ -2037,10 +2038,10 @@ namespace Intel.DAL.Common.DataTree
                 {
                     // A negative subscript accepts any sibling with the name; otherwise the
                     // sibling's subscripts must contain it.
-                    if (subscript < 0 || child.Subscripts.ContainsIndex(subscript))
+                    if (subscript < 0 || child.Subscripts != null && child.Subscripts.ContainsIndex(subscript))
                     {
                         if (child.EnterAcross(this, _vertex))
-                            return true;
+                            return subscript < 0 || _vertex.TrySubscriptNew(this, subscript, false);
                     }
                 }
                 child = parent.GetChild(++position);
@@ -2067,7 +2068,11 @@ namespace Intel.DAL.Common.DataTree
                 while (child != null)
                 {
                     if (child.EnterAcross(this, _vertex))
+                    {
+                        if (Subscripts != null)
+                            _vertex.TrySubscriptJump(this, Subscripts.Count - 1);
                         return true;
+                    }
                     child = _vertex.Parent.GetChild(--pos);
                 }
             }
@@ -2120,10 +2125,12 @@ namespace Intel.DAL.Common.DataTree
             // depth 0.
             if (postOrder)
             {
-                if (!shallow && (MoveToNextSibling() || depth == 0))
+                if (!shallow && (depth == 0 || MoveToNextSibling()))
                 {
                     while (MoveToFirstChild())
                         ++depth;
+                    if (depth == 0)
+                        return false;
                 }
                 else if (!MoveToParent() || --depth == 0)
                     return false;

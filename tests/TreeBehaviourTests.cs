@@ -77,6 +77,39 @@ namespace DataTree.Tests
         }
 
         [Fact]
+        public void J9_PostOrderWalksStayInTheirSubtreeAndReplacedChildrenAreFound()
+        {
+            TreeVertex bay = F.CreateVertex("bay", 8, 0);
+            for (int i = 0; i < 5; i++)
+                bay.AddChild(F.CreateVertex("c" + i, 1, i));
+            Assert.True(bay.ReplaceChild(0, F.CreateVertex("z0", 1, 0)));
+            TreeNav atBay = new TreeNav(bay);
+            Assert.True(atBay.HasChild("z0"));
+            Assert.False(atBay.MoveToChild("c0"));
+
+            TreeVertex plant = F.CreateVertex("plant", 16, 0);
+            TreeVertex boiler = F.CreateVertex("boiler", 8, 0);
+            boiler.AddChild(F.CreateVertex("temp", 4, 0));
+            boiler.AddChild(F.CreateVertex("valve", 4, 4));
+            TreeVertex pump = F.CreateVertex(new TreeVertexDescriptor { Name = "pump", Size = 2, Offset = 8, Subscripts = new IndexListStandard("1:0") });
+            pump.AddChild(F.CreateVertex("rpm", 2, 0));
+            plant.AddChild(boiler);
+            plant.AddChild(pump);
+            plant.AddChild(F.CreateVertex("alarm", 1, 12));
+            TreeNav nav = new TreeNav(plant);
+            Assert.True(nav.MoveToChild("boiler"));
+            List<string> post = new List<string>();
+            nav.VisitDepthFirst(n => post.Add(n.Id), true);
+            Assert.Equal(new[] { "temp", "valve", "boiler" }, post);
+
+            // started on a leaf, the walk visits the leaf alone
+            Assert.True(nav.MoveToParent() && nav.MoveToChild("alarm"));
+            post.Clear();
+            nav.VisitDepthFirst(n => post.Add(n.Id), true);
+            Assert.Equal(new[] { "alarm" }, post);
+        }
+
+        [Fact]
         public void J10_EnterBehaviourDecidesTheMove()
         {
             Gate gate = new Gate();

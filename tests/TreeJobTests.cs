@@ -96,6 +96,44 @@ namespace DataTree.Tests
         }
 
         [Fact]
+        public void J2_MovesWithSubscriptsLandOnTheRightElement()
+        {
+            TreeVertex tbl = F.CreateVertex("tbl", 48, 0);
+            tbl.AddChild(F.CreateVertex("hdr", 8, 0));
+            TreeVertex r = F.CreateVertex(new TreeVertexDescriptor { Name = "r", Size = 6, Offset = 8, Subscripts = new IndexListStandard("3:0") });
+            r.AddChild(F.CreateVertex("lo", 3, 0));
+            r.AddChild(F.CreateVertex("hi", 3, 3));
+            tbl.AddChild(r);
+            tbl.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "q", Size = 4, Offset = 32, Subscripts = new IndexListStandard("6:4") }));
+            tbl.AddChild(F.CreateVertex("eps", 4, 44));
+            TreeNav nav = new TreeNav(tbl, new TreeNavContext());
+            nav.Bind(new BitData(48, 0xDB7B33891A5), 0);
+
+            // no subscript given: the first one
+            Assert.True(nav.MoveToChild("r"));
+            Assert.Equal("r[0]", nav.Id);
+            Assert.True(nav.MoveToPrevSiblingVertex());
+            Assert.True(nav.MoveToNextSibling("q", 5));
+            Assert.Equal("q[5]", nav.Id);
+            Assert.False(nav.MoveToNextSibling("eps", 2));
+            Assert.Equal("q[5]", nav.Id);
+            Assert.True(nav.MoveToFirstSubscript());
+            // back to the end of the previous group
+            Assert.True(nav.MoveToPrevSibling());
+            Assert.Equal("r[3]", nav.Id);
+
+            // subscript moves from a cached data location: q[4]=0x7 at bit 32, q[5]=0xB, q[6]=0xD
+            nav.MoveToRoot();
+            Assert.Equal(0xDB7B33891A5UL, nav.Read().ToUInt64());
+            Assert.True(nav.MoveToChild("q[6]"));
+            Assert.Equal(0xDu, Trees.Value(nav.Read()));
+            Assert.True(nav.TrySetCurrentSubscript(5));
+            Assert.Equal(0xBu, Trees.Value(nav.Read()));
+            Assert.True(nav.MoveToNextSubscript());
+            Assert.Equal(0xDu, Trees.Value(nav.Read()));
+        }
+
+        [Fact]
         public void J3_ReadAndWriteBits()
         {
             TreeNav nav = Trees.Bound();

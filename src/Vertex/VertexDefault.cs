@@ -620,6 +620,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
       _children[position] = child;
       child.BecomeChild(self, position);
       vertexToBeReplaced.BecomeChild(null, 0);
+      _childrenHashByName = null; // names are looked up in the list until the next AddChild hashes them again
       return true;
     }
 

@@ -143,7 +143,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
             if (_subscripts != null)
             {
                 int newSubscriptPos = _subscripts.FindIndexPosition(newSubscript);
-                int curSubscriptPos = nav.CurrentSubscript;
+                int curSubscriptPos = _subscripts.FindIndexPosition(nav.CurrentSubscript);
                 if (newSubscriptPos >= 0)
                 {
                     nav.RawSubscriptOverride = newSubscript;
