@@ -720,8 +720,9 @@ namespace Intel.DAL.Common.DataTree
         public TreeNavContext CurrentContext
         {
             get { return _currentContext; }
-            // Reads, writes, binds and ReadObj throw when this is null.
-            set { _currentContext = value; }
+            // Reads, writes, binds and ReadObj throw when this is null. The cached data location
+            // belongs to the old context.
+            set { _currentContext = value; InvalidateDataPort(); }
         }
 
         //--------------------------------------------------------------------------------
@@ -1363,7 +1364,7 @@ namespace Intel.DAL.Common.DataTree
             bindingOffset = -1;
             // Runs with up set to false, so only a data binding on this node itself counts. On
             // success the store comes from the cached binding index and frame.
-            if (!TryRefreshDataPort(false))
+            if (_currentContext == null || !TryRefreshDataPort(false))
                 return false;
 
             boundData = _currentContext.GetDataForRead(_dataPortBindingIndex, _currentFrame);
@@ -1395,9 +1396,9 @@ namespace Intel.DAL.Common.DataTree
             DataStore dataStore;
 
             long dataPortOffset;
-            // A valid cache is used as is. Otherwise the binding search runs, and up controls
-            // whether ancestors are searched as well.
-            if (!IsDataPortValid && !TryRefreshDataPort(up))
+            // The binding search runs on each read, so the nearest binding in the current context
+            // wins; up controls whether ancestors are searched as well.
+            if (!TryRefreshDataPort(up))
             {
                 // With no data binding found, the value is assembled from the children. It can be
                 // null, and null returns before the index translation.
@@ -1602,9 +1603,9 @@ namespace Intel.DAL.Common.DataTree
 
             DataStore dataStore;
             long dataPortOffset;
-            // As in Read, a valid cache is reused and otherwise the binding search runs; with no
-            // binding the write is spread over the children.
-            if (!IsDataPortValid && !TryRefreshDataPort(up))
+            // As in Read, the binding search runs; with no binding the write is spread over the
+            // children.
+            if (!TryRefreshDataPort(up))
             {
                 // Write data recursively for all composite children
                 IndexList physicalIndices = TranslateToPhysicalIndices(indices);
@@ -1633,6 +1634,7 @@ namespace Intel.DAL.Common.DataTree
             }
             else
             {
+                indices = TranslateToPhysicalIndices(indices);
                 if (_dataPortMap == null)
                     dataStore.Write(data, indices.Copy(dataPortOffset));
                 else
@@ -2447,8 +2449,9 @@ namespace Intel.DAL.Common.DataTree
             }
             while (searchNav.MoveToParent());
 
-            // No data binding on the node or, when searching up, on any ancestor; the cache stays
-            // invalid.
+            // No data binding on the node or, when searching up, on any ancestor; the cache is
+            // invalid, since the lookups overwrote its binding fields.
+            InvalidateDataPort();
             return false;
         }
     }

@@ -186,6 +186,12 @@ namespace Intel.DAL.Common.DataTree
                     dataBindingIndex = TranslateObjIndex(dataBindingIndex);
                 }
 
+                // the other frames forget the unbound data, so a later binding at this index starts with none
+                if (_frames != null)
+                {
+                    NullifyBindingIndex(dataBindingIndex);
+                }
+
                 if ((object)_frameHoleTracker == null)
                 {
                     // if this is the last element just remove
@@ -210,16 +216,6 @@ namespace Intel.DAL.Common.DataTree
 
                 _frameHoleTracker.SetBitOn(dataBindingIndex);
                 _frameZero[dataBindingIndex] = null;
-
-                // we are taking the easy way out here for later frames, rather than shifting all the indices so that the indices don't need to change, just forget
-                // the old frames and DataBind the new indices.
-                if (_frames != null)
-                {
-                    for (int index = 0; index < _frames.Count; index++)
-                    {
-                        _frames[index] = null;
-                    }
-                }
             }
             return retVal;
         }
@@ -596,7 +592,8 @@ namespace Intel.DAL.Common.DataTree
             {
                 throw new DataTreeException("Frame " + frame + " does not exist in current context");
             }
-            return _frames[frame][bindingIndex];
+            // data missing in this frame is bound implicitly, as for a write
+            return GetDataForWrite(bindingIndex, frame);
         }
 
         internal DataStore GetDataForWrite(int bindingIndex, int frame)

@@ -220,6 +220,94 @@ namespace DataTree.Tests
             Assert.Throws<DataTreeException>(() => nav.FindFirst("w").CurrentIndices = new IndexListStandard("7:0"));
         }
 
+        /// <summary>dev(40){ cnt(8 @8), rev(8 on map "24:31"){rlo(4 @0), rhi(4 @4)}, hix(8 @32, indices 15:8) }</summary>
+        private static TreeVertex Dev()
+        {
+            TreeVertex dev = F.CreateVertex("dev", 40, 0);
+            dev.AddChild(F.CreateVertex("cnt", 8, 8));
+            TreeVertex rev = F.CreateVertex(new TreeVertexDescriptor { Name = "rev", Size = 8, Map = new IndexListStandard("24:31") });
+            rev.AddChild(F.CreateVertex("rlo", 4, 0));
+            rev.AddChild(F.CreateVertex("rhi", 4, 4));
+            dev.AddChild(rev);
+            dev.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "hix", Size = 8, Offset = 32, Indices = new IndexListStandard("15:8") }));
+            return dev;
+        }
+
+        [Fact]
+        public void J3_AMovedReboundOrRecontextedNavigatorReadsWhatAFreshOneDoes()
+        {
+            TreeVertex dev = Dev();
+            TreeNavContext context = new TreeNavContext();
+            TreeNav nav = new TreeNav(dev, context);
+            nav.Bind(new BitData(40, 0x3E9DC96A5B), 0);
+
+            // rev is bits 24..31 reversed
+            TreeNav m = nav.FindFirst("rev");
+            Assert.Equal(0xB9u, Trees.Value(m.Read()));
+            Assert.True(m.MoveToFirstChild());
+            Assert.Equal(0x9u, Trees.Value(m.Read()));
+            m.Write(new BitData(4, 0));
+            Assert.Equal(0xB0u, Trees.Value(nav.Read("rev")));
+
+            m = nav.CloneNav();
+            m.Read();
+            Assert.True(m.MoveToChild("cnt"));
+            Assert.False(m.TryGetBoundData(out DataStore _, out long _));
+            Assert.Equal(0x6Au, Trees.Value(m.Read()));
+            m.Bind(new BitData(8, 0x77), 0);
+            Assert.Equal(0x77u, Trees.Value(m.Read()));
+            Assert.False(new TreeNav(dev).TryGetBoundData(out DataStore _, out long _));
+
+            // the nearest binding wins
+            TreeNav down = new TreeNav(dev, context);
+            down.Read();
+            Assert.True(down.MoveToChild("cnt"));
+            Assert.Equal(0x77u, Trees.Value(down.Read()));
+
+            TreeNavContext other = new TreeNavContext();
+            new TreeNav(dev, other).Bind(new BitData(40, 0x1122334455), 0);
+            m.CurrentContext = other;
+            Assert.Equal(0x44u, Trees.Value(m.Read()));
+
+            nav.Write(new BitData(2, 0x3), "hix", new IndexListStandard("9:8"));
+            Assert.Equal(0x3Fu, Trees.Value(nav.Read("hix")));
+            Assert.Equal(40L, nav.Read().LongBitSize);
+        }
+
+        [Fact]
+        public void J4_FramesOutliveUnbindAndReadImplicitData()
+        {
+            TreeNav nav = new TreeNav(Dev(), new TreeNavContext());
+            nav.Bind(new BitData(40, 0x3E9DC96A5B), 0);
+            TreeNav cnt = nav.FindFirst("cnt");
+            TreeNav hix = nav.FindFirst("hix");
+            cnt.Bind(new BitData(8, 0x11), 0);
+            hix.Bind(new BitData(8, 0x22), 0);
+            hix.CurrentFrame = 1;
+            hix.Write(new BitData(8, 0x55));
+
+            // data bound in frame 0 only reads as a write in frame 1 would find it
+            cnt.CurrentFrame = 1;
+            Assert.Equal(0u, Trees.Value(cnt.Read()));
+
+            // the last binding unbound: a new one at its index has no stale frame data
+            Assert.True(hix.Unbind());
+            hix.CurrentFrame = 0;
+            hix.Bind(new BitData(8, 0x66), 0);
+            hix.CurrentFrame = 1;
+            Assert.Equal(0u, Trees.Value(hix.Read()));
+            hix.Write(new BitData(8, 0x44));
+
+            // another binding unbound: the others keep their frames
+            Assert.True(cnt.Unbind());
+            Assert.Equal(0x44u, Trees.Value(hix.Read()));
+            nav.CurrentFrame = 1;
+            nav.Write(new BitData(40, 0x1));
+            Assert.Equal(0x1UL, nav.Read().ToUInt64());
+            hix.CurrentFrame = 0;
+            Assert.Equal(0x66u, Trees.Value(hix.Read()));
+        }
+
         [Fact]
         public void J4_FramesHoldTheirOwnDataAndObjectsComeBack()
         {

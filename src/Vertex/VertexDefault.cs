@@ -771,7 +771,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
       // entering a vertex that is repular, indices are trivial, but we can still adjust the port
       long offset = GetOffset(nav); // note that once it is time to deal with non-trivial maps
       // here will be the place to resolve them; we may need to invalidate or choose between
-      if (offset > 0)
+      if (offset >= 0)
       {
         if (nav.DataPortMap == null)
           nav.DataPortOffset += offset;
