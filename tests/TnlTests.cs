@@ -170,6 +170,27 @@ namespace DataTree.Tests
             Assert.Equal(false, TnlOpCast.CastNow("", ETnlType.Bool, null));
         }
 
+        [Fact]
+        public void J7_FineTuneConcatNodeCastListElementsVariablesAndRanges()
+        {
+            TreeNav nav = TreeFactory.Default.CreateTreeFromXml(Trees.ChipXml);
+            Assert.Equal("Number 0x1", Eval(nav, "ctrl(1).^value"));
+            Assert.Equal("List (0x00000001, 0x00000002, 0x00000003, 0x00000004)", Eval(nav, "(1,2) ++ (3,4)"));
+            Assert.Equal("chip.ctrl.mode", nav.Evaluate("ctrl.mode.^node").AsNode.GetPath(-1, true));
+
+            // list elements keep their type; regs[0:1] puts regs[1] first
+            Assert.Equal("Number 0xC", Eval(nav, "(regs[:].^value)[0]"));
+            Assert.True(nav.Evaluate("(regs[:].^value)[1] == 3").AsBool);
+            Assert.Equal("Number 0xF", Eval(nav, "^fold(regs[:].^value, {$acc + $upd})"));
+            Assert.Equal("chip.ctrl.mode", nav.Evaluate("(ctrl.^children)[1]").AsNode.GetPath(-1, true));
+            Assert.Equal("Number 0x00000001", Eval(nav, "(regs[0].^subscripts)[0]"));
+            Assert.Equal("Str RUN", Eval(nav, "(ctrl.mode.^flagsvalue)[0]"));
+
+            Assert.Contains("cannot find a value for variable", Assert.Throws<DataTreeTnlException>(() => nav.Evaluate("$nosuch")).Message);
+            Assert.Equal("Number 0x0000000A", Eval(nav, "^fold(4:1, {$acc + $upd})"));
+            Assert.Equal("List (0x00000003, 0x00000004, 0x00000005)", Eval(nav, "^keep(5:1, {$ > 2})"));
+        }
+
         [Theory]
         [InlineData("a +", 2)]
         [InlineData("a.", 1)]

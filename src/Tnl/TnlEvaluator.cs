@@ -164,7 +164,8 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
         public bool TryGetVar(string name, out object val)
         {
-            return varTable.TryGetValue(name, out val);
+            val = null;
+            return varTable != null && varTable.TryGetValue(name, out val);
         }
 
         public void SkipOps(int count)

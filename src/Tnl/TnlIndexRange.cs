@@ -189,7 +189,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
     public object this[int index]
     {
-      get { return (First <= Last) ? First + index : First - index; }
+      get { return new BitData(32, (First <= Last) ? First + index : First - index); }
       set { throw new DataTreeTnlException(new NotSupportedException("Cannot Remote from a TNL Range")); }
     }
 

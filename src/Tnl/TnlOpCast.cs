@@ -214,6 +214,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                 (toType != ETnlType.Generic) &&
                 !((toType == ETnlType.Node) && 
                     ((fromType != ETnlType.Obj) && 
+                     (fromType != ETnlType.Node) &&
                      (fromType != ETnlType.Generic))))
             {
                 return true;

@@ -252,11 +252,11 @@ namespace Intel.DAL.Common.DataTree.Tnl
                         }
 
                         List<object> retList = new List<object>(lOp.Count + rOp.Count);
-                        foreach (object obj in rOp)
+                        foreach (object obj in lOp)
                         {
                             retList.Add(obj);
                         }
-                        foreach (object obj in lOp)
+                        foreach (object obj in rOp)
                         {
                             retList.Add(obj);
                         }

@@ -14,6 +14,8 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
         public override ETnlType ResultType { get { return operandType; } }
 
+        public override ETnlType ListResultType { get { return children[1].ListResultType; } }
+
         ETrinary iterateOverChildA;
         int childBOpCount; // how many ops constitute c_b, so we can skip them
 

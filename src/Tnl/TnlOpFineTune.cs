@@ -107,7 +107,9 @@ namespace Intel.DAL.Common.DataTree.Tnl
         public override object Evaluate(TnlEvaluator evaluator)
         {
             object rOp = evaluator.Pop();
-            IndexList slice = TnlOpSlicer.CreateIndexList(evaluator.Pop() as System.Collections.IList);
+            object selection = evaluator.Pop();
+            // a single number selects one bit
+            IndexList slice = TnlOpSlicer.CreateIndexList(selection is BitData ? new[] { selection } : selection as System.Collections.IList);
             TreeNav navTree = rOp as TreeNav;
 
             if (navTree == null)

@@ -21,6 +21,11 @@ namespace Intel.DAL.Common.DataTree.Tnl
             get { return ETnlType.Range; }
         }
 
+        public override ETnlType ListResultType
+        {
+            get { return ETnlType.Number; }
+        }
+
         public override int Arity
         {
             get { return 0; }

@@ -105,6 +105,8 @@ namespace Intel.DAL.Common.DataTree.Tnl
 	{
         public override ETnlType ResultType { get { return ETnlType.List; } }
 
+        public override ETnlType ListResultType { get { return ETnlType.Str; } }
+
         public override object Evaluate(TnlEvaluator evaluator)
         {
             TreeNav nav = evaluator.DotStackTop as TreeNav;
@@ -192,11 +194,15 @@ namespace Intel.DAL.Common.DataTree.Tnl
     public class TnlOpNavigatorSubscripts : TnlOpNavigatorProperty
     {
         public TnlOpNavigatorSubscripts() : base(ETnlType.List, nav => ToNumbers(nav.Subscripts)) { }
+
+        public override ETnlType ListResultType { get { return ETnlType.Number; } }
     }
 
     public class TnlOpNavigatorMap : TnlOpNavigatorProperty
     {
         public TnlOpNavigatorMap() : base(ETnlType.List, nav => ToNumbers(nav.Map)) { }
+
+        public override ETnlType ListResultType { get { return ETnlType.Number; } }
     }
 
     public class TnlOpNavigatorPath : TnlOpNavigatorProperty
