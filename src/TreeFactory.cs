@@ -160,14 +160,15 @@ namespace Intel.DAL.Common.DataTree
                 vertex = new ValEnumsTrait ( vertex , descriptor.ValEnums ) ;
             }
 
-            if ( descriptor.EnterBehavior != null )
-            {
-                vertex = new EnterBehaviorTrait ( vertex , descriptor.EnterBehavior ) ;
-            }
-
             if ( descriptor.Loader != null )
             {
                 vertex = new LazyLoadTrait ( vertex , descriptor.Loader ) ;
+            }
+
+            // outside the loader, so the behaviour is asked on each entry
+            if ( descriptor.EnterBehavior != null )
+            {
+                vertex = new EnterBehaviorTrait ( vertex , descriptor.EnterBehavior ) ;
             }
 
             if ( descriptor.Tags != null )

@@ -152,6 +152,30 @@ namespace DataTree.Tests
         }
 
         [Fact]
+        public void J10_EnterBehaviourBesideALoaderIsAskedOnEachEntry()
+        {
+            Gate gate = new Gate();
+            Loader loader = new Loader();
+            TreeVertex root = F.CreateVertex("root", 16, 0);
+            root.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "lazy", Offset = 8, EnterBehavior = gate, Loader = loader }));
+            TreeNav nav = new TreeNav(root, new TreeNavContext());
+            Assert.True(nav.MoveToFirstChild());
+            Assert.Equal(1, gate.Asked);
+            Assert.Equal(0, loader.Loads);
+            nav.Bind(new BitData(8, 0x5A), 0);
+            Assert.True(nav.MoveToFirstChild());
+            Assert.Equal(1, loader.Loads);
+            Assert.True(nav.MoveToParent());
+            Assert.Equal(0x5Au, Trees.Value(nav.Read()));
+
+            gate.Allow = false;
+            Assert.True(nav.MoveToParent());
+            Assert.False(nav.MoveToChild("lazy"));
+            Assert.Equal(2, gate.Asked);
+            Assert.Equal(1, loader.Loads);
+        }
+
+        [Fact]
         public void J12_BorrowedShellsKeepTheirOwnOffset()
         {
             TreeVertex baseVertex = Trees.Build();

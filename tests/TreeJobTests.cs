@@ -436,6 +436,34 @@ namespace DataTree.Tests
         }
 
         [Fact]
+        public void J6_MissingTagsAreNullAndShellsKeepTheVertexRules()
+        {
+            TreeVertex plain = F.CreateVertex("plain", 4, 0);
+            Assert.Null(plain.GetTagValue("colour"));
+            plain.SetTag("mode", "dc");
+            Assert.Null(plain.GetTagValue("colour"));
+
+            TreeVertex named = F.CreateBorrowedVertex(plain, new TreeVertexDescriptor { Name = "named", Tags = new Dictionary<string, string> { { "Colour", "red" } } });
+            Assert.Equal("red", named.GetTagValue("colour"));
+            named.SetTag("MODE", "ac");
+            Assert.Equal("ac", named.GetTagValue("mode"));
+            Assert.Equal(new[] { "Colour", "MODE" }, named.GetTagKeys());
+
+            TreeVertex shell = F.CreateBorrowedVertex(plain);
+            Assert.Throws<DataTreeVertexPropertyException>(() => shell.Name = "other");
+            Assert.Equal("plain", plain.Name);
+
+            TreeVertex top = F.CreateVertex("top", 8, 0);
+            top.AddBorrowedChild(plain, new TreeVertexDescriptor { Name = "blk2", Offset = 4 });
+            top.Petrify();
+            TreeVertex blk2 = top.GetChild(0);
+            Assert.Throws<DataTreePetrifiedException>(() => blk2.Size = 2);
+            Assert.Throws<DataTreePetrifiedException>(() => blk2.CustomId = 9);
+            Assert.Equal(4, blk2.Size);
+            Assert.Equal(0, blk2.CustomId);
+        }
+
+        [Fact]
         public void J6_BorrowedShellRefusesTagWrites()
         {
             TreeVertex shell = F.CreateBorrowedVertex(Trees.Build());

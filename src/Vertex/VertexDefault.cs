@@ -254,7 +254,9 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
     public override string GetTagValue(string tag)
     {
-      return _tags[tag];
+      string val;
+      TryGetTagValue(tag, out val);
+      return val;
     }
 
     public override bool TryGetTagValue(string tag, out string val)

@@ -73,6 +73,10 @@ namespace Intel.DAL.Common.DataTree.Vertex
             }
             set
             {
+                if (IsPetrified)
+                {
+                    throw new DataTreePetrifiedException("Size");
+                }
                 _overrideFlags |= EOverrideFlags.Size;
                 _size = value;
             }
@@ -90,6 +94,10 @@ namespace Intel.DAL.Common.DataTree.Vertex
             }
             set
             {
+                if (IsPetrified)
+                {
+                    throw new DataTreePetrifiedException("CustomId");
+                }
                 _overrideFlags |= EOverrideFlags.CustomId;
                 _customId = value;
             }
@@ -236,7 +244,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
             {
                 throw new DataTreePetrifiedException("Tags");
             }
-            _tags = new SortedList<string, string>(tags);
+            _tags = new SortedList<string, string>(tags, System.StringComparer.OrdinalIgnoreCase);
         }
 
         public override void SetTag(string tag, string value)
@@ -247,7 +255,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
             }
             if (_tags == null)
             {
-                _tags = new SortedList<string, string>();
+                _tags = new SortedList<string, string>(System.StringComparer.OrdinalIgnoreCase);
             }
             if (value == null && !Vertex.HasTag(tag))
             {
@@ -321,7 +329,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
             if (_tags != null)
             {
-                result._tags = new SortedList<string, string>(_tags);
+                result._tags = new SortedList<string, string>(_tags, System.StringComparer.OrdinalIgnoreCase);
             }
             return result;
         }

@@ -49,6 +49,14 @@ namespace Intel.DAL.Common.DataTree.Vertex
             throw new DataTreeVertexPropertyException("Tags");
         }
 
+        public override string Name
+        {
+            set
+            {
+                throw new DataTreeVertexPropertyException("Name");
+            }
+        }
+
         public override IndexList Subscripts
         {
             set

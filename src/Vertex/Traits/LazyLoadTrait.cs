@@ -640,7 +640,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
             nav.Push(new AncestralMinder
                          {
                              Subscript = nav.CurrentSubscript,
-                             Vertex = this
+                             Vertex = nav.BindingVertex
                          });
             nav.RawSubscriptOverride = -1;
         }
