@@ -30,6 +30,24 @@ namespace Intel.DAL.Common.DataTree
         }
 
         /// <summary>
+        /// A copy of the chain from this link down, so that adjusting the copy leaves this one as it was
+        /// </summary>
+        public BindingChainLink CopyChain ( )
+        {
+            var copy = ( BindingChainLink ) MemberwiseClone ( ) ;
+            if ( Ancestors != null )
+            {
+                copy.Ancestors = new Dictionary < AncestralMinder , BindingChainLink > ( Ancestors.Comparer ) ;
+                foreach ( var child in Ancestors.Values )
+                {
+                    var childCopy = child.CopyChain ( ) ;
+                    copy.Ancestors.Add ( childCopy , childCopy ) ;
+                }
+            }
+            return copy ;
+        }
+
+        /// <summary>
         /// Recursive
         /// </summary>
         public static void AdjustChainDataIndices ( BindingChainLink startingLink , int indexOffset )

@@ -92,17 +92,21 @@ namespace Intel.DAL.Common.DataTree
 
         static void DuplicateBinding ( TreeNav source , TreeNav dest )
         {
+            // each subscript has its own bindings, on itself and below
+            do
             {
                 DataStore buffer ;
                 long dataOffset ;
                 if ( source.TryGetBoundData ( out buffer , out dataOffset ) ) dest.Bind ( buffer.Clone ( ) , dataOffset ) ;
-            }
-            if ( source.MoveToFirstChild ( ) && dest.MoveToFirstChild ( ) )
-                do
-                {
-                    // Recursive call of 'DuplicateBinding'
-                    DuplicateBinding ( source.CloneNav ( ) , dest.CloneNav ( ) ) ;
-                } while ( source.MoveToNextSiblingVertex ( ) && dest.MoveToNextSiblingVertex ( ) ) ;
+                var sourceChild = source.CloneNav ( ) ;
+                var destChild = dest.CloneNav ( ) ;
+                if ( sourceChild.MoveToFirstChild ( ) && destChild.MoveToFirstChild ( ) )
+                    do
+                    {
+                        // Recursive call of 'DuplicateBinding'
+                        DuplicateBinding ( sourceChild.CloneNav ( ) , destChild.CloneNav ( ) ) ;
+                    } while ( sourceChild.MoveToNextSiblingVertex ( ) && destChild.MoveToNextSiblingVertex ( ) ) ;
+            } while ( source.MoveToNextSubscript ( ) && dest.MoveToNextSubscript ( ) ) ;
         }
 
         private static TreeVertex InitVertex ( TreeVertex vertex , TreeVertexDescriptor descriptor )
@@ -216,7 +220,7 @@ namespace Intel.DAL.Common.DataTree
                         do
                         {
                             childrenToMove.Add ( subtree.BindingVertex ) ;
-                        } while ( subtree.MoveToNextSibling ( ) ) ;
+                        } while ( subtree.MoveToNextSiblingVertex ( ) ) ;
 
                         foreach ( var child in childrenToMove )
                         {
@@ -245,7 +249,7 @@ namespace Intel.DAL.Common.DataTree
                 return ;
             }
 
-            var size = child.Size ;
+            var size = child.Size * ( child.Subscripts == null ? 1 : child.Subscripts.Count ) ;
             child.Offset = offset ;
             parent.AddChild ( child ) ;
             offset += size ;

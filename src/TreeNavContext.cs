@@ -96,7 +96,7 @@ namespace Intel.DAL.Common.DataTree
                 // merge tables and adjust data chain index
                 foreach (KeyValuePair<IBindable, BindingChainLink> chainLink in context._bindingTable.ChainTable)
                 {
-                    BindingChainLink newChainLink = chainLink.Value;
+                    BindingChainLink newChainLink = chainLink.Value.CopyChain();
                     BindingChainLink.AdjustChainDataIndices(newChainLink, dataToBindingIndexAdjustFactor);
                     combinedTable.Add(chainLink.Key, newChainLink);
                 }

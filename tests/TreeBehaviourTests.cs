@@ -213,6 +213,71 @@ namespace DataTree.Tests
         }
 
         [Fact]
+        public void J12_MergesLeaveTheirSourcesAndCountArraysAndBorrowingNeedsAnId()
+        {
+            TreeNav[] parts = new TreeNav[3];
+            for (int i = 0; i < 3; i++)
+            {
+                parts[i] = new TreeNav(F.CreateVertex("p" + i, 8, 0), new TreeNavContext());
+                parts[i].Bind(new BitData(8, (uint)(0x11 * (i + 1))), 0);
+            }
+            Assert.Equal(0x332211u, Trees.Value(F.CreateMergedTree(parts, "m").Read()));
+            Assert.Equal(0x22u, Trees.Value(parts[1].Read()));
+            Assert.Equal(0x33u, Trees.Value(parts[2].Read()));
+
+            // a subtree named like the new root gives its children, an array counted whole
+            TreeVertex chip = F.CreateVertex("chip", 12, 0);
+            chip.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "r", Size = 4, Offset = 0, Subscripts = new IndexListStandard("1:0") }));
+            chip.AddChild(F.CreateVertex("f", 4, 8));
+            TreeNav chipNav = new TreeNav(chip, new TreeNavContext());
+            chipNav.FindFirst("r[0]").Bind(new BitData(4, 1), 0);
+            chipNav.FindFirst("r[1]").Bind(new BitData(4, 2), 0);
+            chipNav.FindFirst("f").Bind(new BitData(4, 3), 0);
+            TreeNav delta = new TreeNav(F.CreateVertex("delta", 4, 0), new TreeNavContext());
+            delta.Bind(new BitData(4, 0xD), 0);
+            TreeNav merged = F.CreateMergedTree(new List<TreeNav> { chipNav, delta }, "chip");
+            Assert.Equal(0xD321u, Trees.Value(merged.Read()));
+            List<string> children = new List<string>();
+            for (bool ok = merged.MoveToFirstChild(); ok; ok = merged.MoveToNextSiblingVertex())
+                children.Add(merged.Name + "@" + merged.Offset);
+            Assert.Equal(new[] { "r@0", "f@8", "delta@12" }, children);
+
+            DataTreeException missing = Assert.ThrowsAny<DataTreeException>(() =>
+                F.CreateTreeFromXml("<t _size='8'><a _size='4' _offset='0'/><_borrow _vertex='nosuch' _name='z'/></t>"));
+            Assert.Contains("No node with XML id 'nosuch'", missing.Message);
+        }
+
+        [Fact]
+        public void J13_CopiesKeepEachSubscriptParentsAndShells()
+        {
+            TreeVertex dev = F.CreateVertex("dev", 24, 0);
+            TreeVertex lane = F.CreateVertex(new TreeVertexDescriptor { Name = "lane", Size = 4, Offset = 8, Subscripts = new IndexListStandard("2:0") });
+            lane.AddChild(F.CreateVertex("a", 2, 0));
+            lane.AddChild(F.CreateVertex("b", 2, 2));
+            dev.AddChild(lane);
+            TreeVertex blk = F.CreateVertex("blk", 4, 0);
+            dev.AddChild(blk);
+            dev.AddBorrowedChild(blk, new TreeVertexDescriptor { Name = "blk2", Offset = 20 });
+            TreeNav nav = new TreeNav(dev, new TreeNavContext());
+            nav.FindFirst("lane[1]").Bind(new BitData(4, 0x7), 0);
+            nav.FindFirst("lane[2]").Bind(new BitData(4, 0x5), 0);
+
+            TreeNav copy = F.CreateDeepCopyOfTree(nav);
+            Assert.Equal(0x7u, Trees.Value(copy.Read("lane[1]")));
+            Assert.Equal(0x5u, Trees.Value(copy.Read("lane[2]")));
+            Assert.Equal(0x1u, Trees.Value(copy.Read("lane[2].a")));
+            TreeNav a = copy.FindFirst("lane[2].a");
+            Assert.True(a.MoveToParent());
+            Assert.Equal("lane[2]", a.Id);
+            Assert.Equal(20, copy.FindFirst("blk2").Offset);
+            Assert.Null(F.CreateDeepCopyOfTree(new TreeNav(dev)).Read("lane[1]"));
+
+            TreeVertex holder = F.CreateVertex("holder", 4, 0);
+            holder.AddBorrowedChild(blk);
+            Assert.Null(holder.GetChild(0).CloneVertex().Parent);
+        }
+
+        [Fact]
         public void J13_CopiesAreIndependent()
         {
             TreeNav nav = Trees.Bound();

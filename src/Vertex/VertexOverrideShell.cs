@@ -321,7 +321,8 @@ namespace Intel.DAL.Common.DataTree.Vertex
         public override TreeVertex CloneVertex(string name, bool subtree)
         {
             var cloneBase = Vertex.CloneVertex(name, subtree);
-            var result = new VertexOverrideShell(cloneBase.Name, cloneBase);
+            var result = new VertexOverrideShell(name ?? _name, cloneBase);
+            result._offset = _offset;
             
             result._customId = _customId;
             result._size = _size;

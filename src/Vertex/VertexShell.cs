@@ -221,8 +221,6 @@ namespace Intel.DAL.Common.DataTree.Vertex
         {
             return new VertexShell(Vertex.CloneVertex(name, subtree))
             {
-              _parent = _parent,
-              _position = _position,
               _offset = _offset, 
               _flags = _flags
             };

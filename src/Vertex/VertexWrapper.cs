@@ -604,6 +604,19 @@ namespace Intel.DAL.Common.DataTree.Vertex
         {
             return new VertexWrapper(Vertex.CloneVertex(name, subtree));
         }
+
+        /// <summary>
+        /// Parents the cloned children on the clone that wraps their parent, as AddChild on it does.
+        /// </summary>
+        /// <returns>The clone.</returns>
+        protected static TreeVertex ParentChildrenOn(TreeVertex clone)
+        {
+            for (int i = 0; i < clone.GetChildCount(null); i++)
+            {
+                clone.GetChild(i).BecomeChild(clone, i);
+            }
+            return clone;
+        }
         #endregion
 
         #region Internal members

@@ -867,7 +867,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             if (node.IsBorrowing)
             {
                 TreeXmlNode borrowedNode;
-                if (nodesWithXmlIds.TryGetValue(node.BorrowedNodeXmlId, out borrowedNode))
+                if (nodesWithXmlIds != null && nodesWithXmlIds.TryGetValue(node.BorrowedNodeXmlId, out borrowedNode))
                 {
                     vertex = Factory.CreateBorrowedVertex(borrowedNode.Vertex, BuildVertexDescriptor(node, borrowedNode.Vertex));
                 }

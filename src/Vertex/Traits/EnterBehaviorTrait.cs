@@ -14,7 +14,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         public override TreeVertex CloneVertex(string name, bool subtree)
         {
-            return new EnterBehaviorTrait(Vertex.CloneVertex(name, subtree), _behavior);
+            return ParentChildrenOn(new EnterBehaviorTrait(Vertex.CloneVertex(name, subtree), _behavior));
         }
 
         internal override bool EnterAbove(TreeNav nav, TreeVertex leavingVertex)

@@ -14,10 +14,10 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         public override TreeVertex CloneVertex(string name, bool subtree)
         {
-            return new NonTrivialIndicesTrait(Vertex.CloneVertex(name, subtree))
+            return ParentChildrenOn(new NonTrivialIndicesTrait(Vertex.CloneVertex(name, subtree))
                        {
                            _indices = _indices != null ? _indices.Copy() : null
-                       };
+                       });
         }
 
         public override string Indices

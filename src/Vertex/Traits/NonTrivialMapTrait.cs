@@ -13,10 +13,10 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         public override TreeVertex CloneVertex(string name, bool subtree)
         {
-            return new NonTrivialMapTrait(Vertex.CloneVertex(name, subtree))
+            return ParentChildrenOn(new NonTrivialMapTrait(Vertex.CloneVertex(name, subtree))
                        {
                            _map = _map
-                       };
+                       });
         }
 
         public override IndexList Map

@@ -32,7 +32,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         public override TreeVertex CloneVertex(string name, bool subtree)
         {
-            return new SubscriptsTrait(Vertex.CloneVertex(name, subtree), _subscripts != null ? _subscripts.Copy() : null);
+            return ParentChildrenOn(new SubscriptsTrait(Vertex.CloneVertex(name, subtree), _subscripts != null ? _subscripts.Copy() : null));
         }
 
         #region internal members

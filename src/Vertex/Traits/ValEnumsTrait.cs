@@ -15,7 +15,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         public override TreeVertex CloneVertex(string name, bool subtree)
         {
-            return new ValEnumsTrait(Vertex.CloneVertex(name, subtree), _valEnums);
+            return ParentChildrenOn(new ValEnumsTrait(Vertex.CloneVertex(name, subtree), _valEnums));
         }
 
         public override ValEnums ValEnums
