@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -120,20 +121,72 @@ namespace DataTree.Tests
             TreeNav nav = F.CreateTreeFromXml(Trees.ChipXml);
             string lr = nav.ToDotString(EDotRankDir.LR);
             string[] lines = lr.Replace("\r", "").Split('\n');
-            Assert.Equal("graph chip {", lines[0]);
+            Assert.Equal("graph \"chip\" {", lines[0]);
             Assert.Equal("    rankdir=LR", lines[1]);
             Assert.Equal(6, lines.Count(l => l.Contains("[label=")));
             Assert.Equal(5, lines.Count(l => l.Contains(" -- ")));
-            Assert.Contains("    chip0 -- regs5 [  color=blue style=bold label=\"11:8\" fontcolor=blue ]", lines);
-            Assert.Contains("    regs5 [label=\"regs[0:1](3:0)\"  shape=box color=blue style=\"bold\" ]", lines);
+            Assert.Contains("    \"chip_0\" -- \"regs_5\" [  color=blue style=bold label=\"11:8\" fontcolor=blue ]", lines);
+            Assert.Contains("    \"regs_5\" [label=\"regs[0:1](3:0)\"  shape=box color=blue style=\"bold\" ]", lines);
 
             string tb = nav.ToDotString(EDotRankDir.TB);
             Assert.Contains("rankdir=TB", tb);
-            Assert.Contains("chip0 -- regs1", tb);
+            Assert.Contains("\"chip_0\" -- \"regs_1\"", tb);
 
             MemoryStream stream = new MemoryStream();
             nav.ToDot(stream, EDotRankDir.LR);
             Assert.Equal(lr, Encoding.UTF8.GetString(stream.ToArray()));
+        }
+
+        /// <summary>root(12){ lut[2:0](4 @0) } with lut[1] = 0xA and lut[2] = 0x5 bound, lut[0] unbound.</summary>
+        private static TreeNav Lut()
+        {
+            TreeVertex root = F.CreateVertex("root", 12, 0);
+            root.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "lut", Size = 4, Offset = 0, Subscripts = new IndexListStandard("2:0") }));
+            TreeNav nav = new TreeNav(root, new TreeNavContext());
+            nav.FindFirst("lut[1]").Bind(new BitData(4, 0xA), 0);
+            nav.FindFirst("lut[2]").Bind(new BitData(4, 0x5), 0);
+            return nav;
+        }
+
+        [Fact]
+        public void J17_IndentedValEnumsAncestryAndPartlyBoundArrays()
+        {
+            const string indented = "<m _size='8'>\n  <_valenums _xmlid='e'>\n    <_valenum value='0x1' enum='ON'/>\n  </_valenums>\n  <f _size='4' _valenums='e'/>\n</m>";
+            using (XmlReader reader = XmlReader.Create(new StringReader(indented)))
+                Assert.Equal("ON", F.CreateTreeFromXml(reader).FindFirst("f").ValEnums.TranslateValue(new BitData(4, 1)));
+
+            TreeNav lanes = F.CreateTreeFromXml(@"<d _size='16'><lane _name='lane[0:1]' _size='8' _offset='0'><cfg _size='4' _offset='0'>
+  <_value data='0x1' ancestry='lane[0].cfg'/><_value data='0x2' ancestry='lane[1].cfg'/></cfg></lane></d>");
+            Assert.Equal(0x1u, Trees.Value(lanes.Read("lane[0].cfg")));
+            Assert.Equal(0x2u, Trees.Value(lanes.Read("lane[1].cfg")));
+
+            string xml = Lut().ToXmlString();
+            Assert.Contains("<_value data=\"0xA\" ancestry=\"lut[1]\" />", xml);
+            TreeNav back = F.CreateTreeFromXml(xml);
+            Assert.Equal(0x5u, Trees.Value(back.Read("lut[2]")));
+            Assert.Null(back.Read("lut[0]"));
+        }
+
+        [Fact]
+        public void J18_BinaryKeepsEachSubscriptAndBareValEnums_DotIdsAreDistinct()
+        {
+            TreeNav remote = F.CreateCopyOfRemoteTree(Lut());
+            Assert.Equal(0xAu, Trees.Value(remote.Read("lut[1]")));
+            Assert.Equal(0x5u, Trees.Value(remote.Read("lut[2]")));
+            Assert.Null(remote.Read("lut[0]"));
+
+            ValEnums plain = new ValEnums(new Dictionary<BitData, ValEnumEntry> { { new BitData(2, 1), new ValEnumEntry { EnumString = "ONE" } } });
+            TreeNav e = new TreeNav(F.CreateVertex(new TreeVertexDescriptor { Name = "e", Size = 2, Offset = 0, ValEnums = plain }));
+            Assert.Equal("ONE", F.CreateCopyOfRemoteTree(e).ValEnums.TranslateValue(new BitData(2, 1)));
+
+            TreeVertex g = F.CreateVertex("my graph", 12, 0);
+            for (int i = 0; i < 11; i++)
+                g.AddChild(F.CreateVertex(i == 1 ? "r1" : "c" + i, 1, i));
+            g.AddChild(F.CreateVertex("r", 1, 11));
+            string dot = new TreeNav(g).ToDotString(EDotRankDir.LR);
+            Assert.StartsWith("graph \"my graph\" {", dot);
+            Assert.Equal(13, dot.Split('\n').Where(l => l.Contains("[label=")).Select(l => l.Trim().Split(' ')[0]).Distinct().Count());
+            Assert.Contains("\"my graph_0\" -- \"r_12\"", dot);
         }
 
         [Fact]

@@ -80,11 +80,25 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
 
             if ((exitBits & Data) == Data)
             {
-                var dataStore = ReadBitData();
                 _context = _context ?? new TreeNavContext();
 
                 var navigator = new TreeNav(retVal) { CurrentContext = _context };
-                navigator.Bind(dataStore, 0);
+                if (desc.Subscripts == null)
+                {
+                    navigator.Bind(ReadBitData(), 0);
+                }
+                else
+                {
+                    // each subscript's value, after whether it has one
+                    do
+                    {
+                        if (ReadBoolean())
+                        {
+                            navigator.Bind(ReadBitData(), 0);
+                        }
+                    }
+                    while (navigator.MoveToNextSubscript());
+                }
             }
 
             if ((exitBits & Children) == Children)

@@ -29,9 +29,19 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
 
             // Identify the vertex flags
             var flags = EVertexFlags.None;
-            DataStore value =
-                nav.CurrentContext == null ? null : nav.Read();
-            bool mayHaveBinding = includeValues && value != null;
+            // an array has a value for each subscript
+            var values = new List<DataStore>();
+            if (nav.CurrentContext != null)
+            {
+                var subscriptNav = nav.CloneNav();
+                bool isArray = subscriptNav.Subscripts != null && subscriptNav.MoveToFirstSubscript();
+                do
+                {
+                    values.Add(subscriptNav.Read());
+                }
+                while (isArray && subscriptNav.MoveToNextSubscript());
+            }
+            bool mayHaveBinding = includeValues && values.Any(value => value != null);
 
             if (nav.Element != null)
             {
@@ -118,7 +128,22 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
 
             if ((flags & EVertexFlags.HasValue) == EVertexFlags.HasValue)
             {
-                this.Write(value);
+                if (nav.Subscripts == null)
+                {
+                    this.Write(values[0]);
+                }
+                else
+                {
+                    // each subscript's value, after whether it has one
+                    foreach (var value in values)
+                    {
+                        this.Write(value != null);
+                        if (value != null)
+                        {
+                            this.Write(value);
+                        }
+                    }
+                }
             }
 
             if ((flags & EVertexFlags.HasChildren) == EVertexFlags.HasChildren)
@@ -171,7 +196,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
 
                 this.Write(key);
                 this.Write(value);
-                this.Write(description);
+                this.Write(description ?? string.Empty);
             }
         }
 

@@ -30,7 +30,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Dot
 
             nav = nav.CloneNav();
 
-            writer.WriteLine("graph " + nav.Name + " {");
+            writer.WriteLine("graph \"" + nav.Name + "\" {");
             writer.WriteLine("    rankdir=" + rankDir.ToString());
             writer.WriteLine("    splines=false");
 
@@ -47,7 +47,8 @@ namespace Intel.DAL.Common.DataTree.Serialization.Dot
             string parentName,
             bool parentHasSize)
         {
-            var name = nav.Name + count;
+            // quoted, and the count after a separator, so each vertex has its own valid id
+            var name = "\"" + nav.Name + "_" + count + "\"";
             var label = nav.Name;
             var attr = "";
             var edgeAttr = "";

@@ -773,7 +773,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             while (subscriptIx < text.Length && text[subscriptIx] != '[') subscriptIx++; // empty body
             string name = text.Substring(0, subscriptIx);
 
-            int subscript = 0;
+            int subscript = -1; // a name without brackets has no subscript
             if (subscriptIx < text.Length)
             {
                 int startIx = subscriptIx;
@@ -798,10 +798,13 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
             if (ancestryCount < 1) return nav;
 
+            // the navigator starts at the top of the ancestry, so it can come down through it
+            TreeVertex top = nav.BindingVertex;
             for (int i = 0; i < ancestryCount - 1; i++)
             {
-                if (!nav.MoveToParent()) return null;
+                if ((top = top.Parent) == null) return null;
             }
+            nav = new TreeNav(top) { CurrentContext = nav.CurrentContext };
 
             if (ancestry[0].Name != nav.Name) return null;
             if (!nav.TrySetCurrentSubscript(ancestry[0].Subscript)) return null;

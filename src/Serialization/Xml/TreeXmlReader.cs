@@ -419,7 +419,8 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 {
                     ParseValEnum(valEnumsNode, true, singularKeyword, attribute);
                 }
-                else if (!(_reader.NodeType == XmlNodeType.EndElement && _reader.Name == singularKeyword))
+                else if (!(_reader.NodeType == XmlNodeType.EndElement && _reader.Name == singularKeyword)
+                         && _reader.NodeType != XmlNodeType.Whitespace && _reader.NodeType != XmlNodeType.SignificantWhitespace)
                 {
                     ParseError("Only '" + singularKeyword + "' elements are allowed in '" + pluralKeyword + "' elements");
                 }

@@ -125,7 +125,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
             if (nav.CurrentContext != null)
             {
-                if (includeValues && nav.HasBinding == EBindingType.Data)
+                if (includeValues)
                 {
                     WriteValue(nav, writer);
                 }
@@ -249,14 +249,14 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
         private static bool WriteValue(TreeNav nav, XmlWriter writer)
         {
-            // an array holds a value for each subscript, written with its ancestry
+            // an array holds a value for each bound subscript, written with its ancestry
             nav = nav.CloneNav();
             bool isArray = nav.Subscripts != null && nav.MoveToFirstSubscript();
             bool written = false;
 
             do
             {
-                var val = nav.Read();
+                var val = nav.HasBinding == EBindingType.Data ? nav.Read() : null;
 
                 if (val != null)
                 {
