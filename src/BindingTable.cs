@@ -147,7 +147,7 @@ namespace Intel.DAL.Common.DataTree
                 }
             }
 
-            if ( history [ j ].Ancestors != null && history [ j ].Ancestors.Count > 0 )
+            if ( history [ j ].Ancestors != null && history [ j ].Ancestors.Count > 1 )
             {
                 history [ j ].Ancestors.Remove ( history [ j + 1 ] ) ;
             }

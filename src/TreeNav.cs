@@ -142,9 +142,8 @@ namespace Intel.DAL.Common.DataTree
         private void Set(TreeNav nav)
         {
             // Copies position, frame, context, cached port fields and the ancestry mask and depth.
-            // The minder list is cloned rather than shared. When the source has no minders, this
-            // navigator's existing list is left as it was. _currentIndices is not part of the
-            // copy.
+            // The minder list is cloned rather than shared, and a source with no minders leaves
+            // none. _currentIndices is not part of the copy.
             _vertex = nav._vertex;
             _currentSubscript = nav._currentSubscript;
             _currentContext = nav._currentContext;
@@ -156,8 +155,7 @@ namespace Intel.DAL.Common.DataTree
             _dataPortMap = nav._dataPortMap;
             _stack = nav._stack;
             _depth = nav._depth;
-            if (nav._minders != null)
-                _minders = nav._minders.Clone();
+            _minders = nav._minders == null ? null : nav._minders.Clone();
         }
 
         //--------------------------------------------------------------------------------
@@ -1262,8 +1260,10 @@ namespace Intel.DAL.Common.DataTree
             // checks.
             if (_currentContext == null)
                 throw new DataTreeException("Cannot bind data because the navigator's context is null; binding requires a valid context");
-            // The binding is recorded for the current frame only.
+            // The binding is recorded for the current frame only, and the cached port is dropped
+            // so the next read searches the binding table again.
             _currentContext.Bind(CopyBindable(), data, offset, _currentFrame);
+            InvalidateDataPort();
         }
 
         public void BindObj(object obj)
@@ -1403,7 +1403,7 @@ namespace Intel.DAL.Common.DataTree
                 // With no data binding found, the value is assembled from the children. It can be
                 // null, and null returns before the index translation.
                 DataStore value = ReadComposition();
-                if (indices == null)
+                if (indices == null || value == null)
                     return value;
                 // The composed value is a standalone Size-bit value, so only the translated
                 // positions are taken from it, with no port offset.
@@ -1489,7 +1489,7 @@ namespace Intel.DAL.Common.DataTree
                             else
                             {
                                 result.Write(candidate, nav.Map.Copy(nav.Offset + curOffset));
-                                overlapMask.Write(overlapSame, nav.Map);
+                                overlapMask.Write(overlapSame, nav.Map.Copy(nav.Offset + curOffset));
                             }
                             curOffset += childSize;
                         } while (nav.MoveToNextSubscript());

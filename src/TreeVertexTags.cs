@@ -64,12 +64,16 @@ namespace Intel.DAL.Common.DataTree
 
         public static string[ ] GetTagKeys ( TagsDictionary tags )
         {
+            if ( tags == null )
+            {
+                return EmptyStringArray ;
+            }
             var keys = new string[tags.Count] ;
             tags.Keys.CopyTo ( keys , 0 ) ;
             return keys ;
         }
 
-        public static void InitTags ( TagsDictionary _tags , Dictionary < string , string > tags )
+        public static void InitTags ( ref TagsDictionary _tags , Dictionary < string , string > tags )
         {
             if ( _tags != null )
             {
@@ -92,7 +96,7 @@ namespace Intel.DAL.Common.DataTree
             }
         }
 
-        public static void SetTag ( TagsDictionary tags , string tagKey , string tagValue )
+        public static void SetTag ( ref TagsDictionary tags , string tagKey , string tagValue )
         {
             if ( tagValue != null )
             {
@@ -111,7 +115,7 @@ namespace Intel.DAL.Common.DataTree
             }
         }
 
-        public static void SetTags ( TagsDictionary tags , IEnumerable < string > tagCommaSepPairs )
+        public static void SetTags ( ref TagsDictionary tags , IEnumerable < string > tagCommaSepPairs )
         {
             var e = tagCommaSepPairs.GetEnumerator ();
             if ( tags == null )
@@ -140,7 +144,7 @@ namespace Intel.DAL.Common.DataTree
             }
         }
 
-        public static void SetTags(TagsDictionary _tags, IEnumerable < KeyValuePair < string , string >> tags )
+        public static void SetTags(ref TagsDictionary _tags, IEnumerable < KeyValuePair < string , string >> tags )
         {
             if ( _tags == null )
             {
@@ -160,7 +164,7 @@ namespace Intel.DAL.Common.DataTree
             }
         }
 
-        public static void SetTags ( TagsDictionary tags , IEnumerable<string> keys, IEnumerable<string> values )
+        public static void SetTags ( ref TagsDictionary tags , IEnumerable<string> keys, IEnumerable<string> values )
         {
             var k = keys.GetEnumerator ();
             var v = values.GetEnumerator ( );

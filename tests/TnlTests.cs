@@ -239,6 +239,15 @@ namespace DataTree.Tests
             Assert.Equal("a", mover.Path);
             Assert.False(mover.Move("nosuch"));
 
+            // a move up drops the ancestry of where the navigator was
+            TreeNav blocks = new TreeNav(Trees.ArrayOfBlocks(), new TreeNavContext());
+            TreeNav c1 = blocks.CloneNav();
+            Assert.True(c1.Move("r[1].c"));
+            Assert.True(c1.MoveUp("r"));
+            Assert.True(c1.MoveToFirstChild());
+            c1.Bind(new BitData(2, 0x3), 0);
+            Assert.Equal(0x3u, Trees.Value(blocks.Read("r[1].c")));
+
             List<TreeSearchResult> hits = nav.Search("r arr k 0x3*");
             Assert.Equal(new[] { "a.^value", "a.my_y.^value", "r[0].^name", "r[0].#k", "r[0].^description" }, hits.Select(h => h.Tnl));
             foreach (TreeSearchResult hit in hits)

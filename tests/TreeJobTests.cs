@@ -173,6 +173,9 @@ namespace DataTree.Tests
             a.Write(new BitData(8, 0x5C));
             Assert.Equal(0xCu, Trees.Value(nav.Read("a.x")));
             Assert.Equal(0x5u, Trees.Value(nav.Read("a.my_y")));
+
+            // nothing to assemble from: a read of some bits has no value either
+            Assert.Null(new TreeNav(F.CreateVertex("leaf", 4, 0), new TreeNavContext()).Read(new IndexListStandard("1:0")));
         }
 
         [Fact]
@@ -186,6 +189,17 @@ namespace DataTree.Tests
             Assert.Equal(0xFu, Trees.Value(c.Read()));
             c.Write(new BitData(4, 0x2));
             Assert.Equal(0x09CDu, Trees.Value(nav.Read()));
+
+            // mapped arrays bound element by element compose the whole node
+            TreeVertex pair = F.CreateVertex("pair", 8, 0);
+            pair.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "c", Size = 2, Map = new IndexListStandard("4,0"), Subscripts = new IndexListStandard("1:0") }));
+            pair.AddChild(F.CreateVertex(new TreeVertexDescriptor { Name = "d", Size = 2, Map = new IndexListStandard("5,1"), Subscripts = new IndexListStandard("1:0") }));
+            nav = new TreeNav(pair, new TreeNavContext());
+            uint[] values = { 0x3, 0x0, 0x1, 0x2 };
+            string[] elements = { "c[0]", "c[1]", "d[0]", "d[1]" };
+            for (int i = 0; i < 4; i++)
+                nav.FindFirst(elements[i]).Bind(new BitData(2, values[i]), 0);
+            Assert.Equal(0x93u, Trees.Value(nav.Read()));
         }
 
         [Fact]
@@ -356,6 +370,24 @@ namespace DataTree.Tests
             Assert.Equal(0x22u, Trees.Value(a.Read()));
             r.CurrentFrame = 0;
             Assert.Equal(0x1u, Trees.Value(r.Read()));
+        }
+
+        [Fact]
+        public void J4_UnbindWithOrWithoutTheSubscriptAncestry()
+        {
+            TreeNavContext context = new TreeNavContext();
+            TreeNav c0 = new TreeNav(Trees.ArrayOfBlocks(), context).FindFirst("r[0].c");
+            TreeNav plain = new TreeNav(c0.BindingVertex, context);
+
+            // a navigator without ancestry unbinds the only binding of its vertex
+            c0.Bind(new BitData(2, 0x1), 0);
+            Assert.True(plain.Unbind());
+            Assert.Null(c0.Read());
+
+            // once the binding is gone, nothing is left to unbind
+            c0.Bind(new BitData(2, 0x1), 0);
+            Assert.True(c0.Unbind());
+            Assert.False(plain.Unbind());
         }
 
         [Fact]

@@ -44,6 +44,16 @@ namespace DataTree.Tests
             return root;
         }
 
+        /// <summary>root(8): r[1:0](2 @0){c(2 @0)}, so a navigator at r[i].c carries the subscript in its ancestry.</summary>
+        public static TreeVertex ArrayOfBlocks()
+        {
+            TreeVertex root = TreeFactory.Default.CreateVertex("root", 8, 0);
+            TreeVertex r = TreeFactory.Default.CreateVertex(new TreeVertexDescriptor { Name = "r", Size = 2, Offset = 0, Subscripts = new IndexListStandard("1:0") });
+            r.AddChild(TreeFactory.Default.CreateVertex("c", 2, 0));
+            root.AddChild(r);
+            return root;
+        }
+
         /// <summary>Build() bound to 0x1234 in a new context.</summary>
         public static TreeNav Bound(uint value = 0x1234)
         {
