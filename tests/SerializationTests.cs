@@ -94,6 +94,29 @@ namespace DataTree.Tests
         }
 
         [Fact]
+        public void J17_SelfClosingKeywordsScopedNamesAndArraysWithOtherIndices()
+        {
+            // keyword elements with no value and no content leave the nodes after them alone
+            TreeNav nav = F.CreateTreeFromXml("<top _size='8'><_description/><a _size='4' _offset='0'><_tag key='k'/></a><_text key='t'/><b _size='4' _offset='4'/></top>");
+            Assert.Equal(new[] { "a", "b" }, nav.BindingVertex.Children.Select(c => c.Name));
+            Assert.Equal("", nav.Description);
+            Assert.Equal("", nav.GetTagValue("t"));
+            Assert.True(nav.FindFirst("a").HasTag("k"));
+
+            // two scopes under one shared prefix: the prefix vertex is placed once and sized once
+            nav = F.CreateTreeFromXml("<top><x _name='a.b.c.x' _size='2'/><y _name='a.b.d.y' _size='3'/></top>");
+            TreeNav b = nav.FindFirst("a.b");
+            Assert.Single(nav.FindFirst("a").BindingVertex.Children);
+            Assert.Equal(5, nav.FindFirst("a").Size);
+            Assert.Equal(0, b.Offset);
+            Assert.Equal(2, b.FindFirst("d").Offset);
+
+            // elements of one name whose indices differ stay apart
+            nav = F.CreateTreeFromXml("<top _size='8'><r _name='r[0]' _indices='5:4'/><r _name='r[1]' _size='2'/></top>");
+            Assert.Equal("1:0", nav.FindFirst("r[1]").Indices);
+        }
+
+        [Fact]
         public void J17_FormatErrorsAreRefused()
         {
             Assert.Throws<DataTreeXmlParserException>(() => F.CreateTreeFromXml("<a><_bogus value='1'/></a>"));

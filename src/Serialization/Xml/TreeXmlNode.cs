@@ -1002,13 +1002,24 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
             if (scope.Count > 1)
             {
+                // a scope vertex that an earlier group created is already placed here and only grows
+                TreeVertex existingScope;
+                bool createdVertex = scopeVertices.TryGetValue(fullScope + "." + scope[1], out existingScope);
+                long lastSize = createdVertex ? existingScope.Size : 0;
+
                 TreeVertex childScope = ResolveScopedChildrenRecurse(fullScope, scope.Skip(1).ToArray(), children, scopeVertices);
                 
-                childScope.Offset = vertex.Size;
+                if (!createdVertex)
+                {
+                    childScope.Offset = vertex.Size;
+                }
 
-                vertex.Size += childScope.Size;
+                vertex.Size += childScope.Size - lastSize;
 
-                vertex.AddChild(childScope);
+                if (!createdVertex)
+                {
+                    vertex.AddChild(childScope);
+                }
             }
             else
             {
@@ -1098,7 +1109,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 || candidateNode.Name != referenceNode.Name
                 || candidateNode.Element != referenceNode.Element
                 || candidateNode.Description != referenceNode.Description
-                || (candidateNode.Indices != null && !candidateNode.Indices.Equals(referenceNode.Indices)))
+                || !Equals(candidateNode.Indices, referenceNode.Indices))
             {
                 return false;
             }

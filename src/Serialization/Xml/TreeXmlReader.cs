@@ -342,7 +342,12 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             }
             else // no value attribute
             {
-                _reader.Read();
+                // a self-closing element has no content to read, and its Value is empty
+                _reader.MoveToElement();
+                if (!_reader.IsEmptyElement)
+                {
+                    _reader.Read();
+                }
 
                 if (_reader.NodeType == XmlNodeType.CDATA)
                 {
@@ -469,6 +474,10 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 {
                     node.Description = _reader.Value;
                 }
+                else if (_reader.IsEmptyElement)
+                {
+                    node.Description = string.Empty;
+                }
                 else
                 {
                     _reader.Read();
@@ -509,10 +518,14 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 key = _reader.Value;
             }
 
-            _reader.Read();
+            _reader.MoveToElement();
             string rawText;
 
-            if (_reader.NodeType == XmlNodeType.CDATA)
+            if (_reader.IsEmptyElement)
+            {
+                rawText = string.Empty;
+            }
+            else if (_reader.Read() && _reader.NodeType == XmlNodeType.CDATA)
             {
                 rawText = _reader.Value;
                 _reader.Read();
