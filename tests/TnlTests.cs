@@ -90,6 +90,16 @@ namespace DataTree.Tests
             Assert.Equal("Str a\"b", Eval(nav, "'a\"b\"'[2:0]"));
             Assert.Equal("Number 0x1", Eval(nav, "cpu.fan.^value[2:1]"));
             Assert.Equal("Node sys.cpu.fan", Eval(nav, "cpu.fan(1:0)"));
+
+            // every item of a selector list that is not a number is cast; a missing subject slices to null
+            Assert.Equal("Str ace", Eval(nav, "\"abcdef\"[(0, \"2\", \"4\")]"));
+            Assert.Equal("Null ^null", Eval(nav, "^eval(\"cpu.nosuch\")[0]"));
+            // a range has no position for a value outside it
+            TnlIndexRange range = new TnlIndexRange { First = 1, Last = 4 };
+            Assert.Equal(-1, range.IndexOf(new BitData(32, 9)));
+            Assert.Equal(2, range.IndexOf(new BitData(32, 3)));
+            // an opening bracket with nothing after it is no list
+            Assert.False(TnlIndexListParser.TryCreateSimpleIndexList("[", 0, false, out IndexList _, out int _));
         }
 
         [Fact]
@@ -161,6 +171,8 @@ namespace DataTree.Tests
             Assert.Equal("List (0x00000005, 0x00000009)", Eval(nav, "^keep((1, 5, 9), {$ > 4})"));
             Assert.Equal("Number 0x3", Eval(nav, "^eval(\"cpu.fan\").^value"));
             Assert.Equal(ETnlType.Method, nav.Evaluate("{1 + 2}").ResultType);
+            // a list compared with a string is cast to its printed form
+            Assert.Equal("Bool ^true", Eval(nav, "\"(0x00000001, 0x00000002)\" == (1, 2)"));
 
             TnlResult number = nav.Evaluate("7");
             Assert.Throws<TnlBadResultCastException>(() => number.AsNode);
@@ -253,7 +265,7 @@ namespace DataTree.Tests
             foreach (TreeSearchResult hit in hits)
                 Assert.Equal(hit.Nav.Path, nav.Evaluate(hit.Tnl.Substring(0, hit.Tnl.LastIndexOf('.'))).AsNode.Path);
 
-            Assert.Equal("Maybe you were looking for one of these: a, r", TnlFindLib.GetHintForTnlFindMiss(nav, "a.z"));
+            Assert.Equal("Maybe you were looking for one of these: x, my_y", TnlFindLib.GetHintForTnlFindMiss(nav, "a.z"));
             Assert.StartsWith("Maybe a subscript problem", TnlFindLib.GetHintForTnlFindMiss(nav, "r[7]"));
         }
     }

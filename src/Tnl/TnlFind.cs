@@ -375,6 +375,7 @@ namespace Intel.DAL.Common.DataTree.Tnl {
                         }
                         break;
                     }
+                    nav = nav.FindFirst(tnlToken);
                 }
             }
             catch { }

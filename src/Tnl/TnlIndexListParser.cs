@@ -54,7 +54,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
       }
 
       EIndexListFactorySide listOrder = EIndexListFactorySide.Prepend;
-      if(str[strOffset] == ',')
+      if(strOffset < strLength && str[strOffset] == ',')
       {
         listOrder = EIndexListFactorySide.Append;
         ++strOffset;
@@ -62,11 +62,13 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
       int index = strOffset;
       bool abortLoop = false;
+      bool endTokenMissing = listEndToken != '#';
       for(; index < strLength; ++index)
       {
         char c = str[index];
         if(c == listEndToken)// list has ended with token
         {
+          endTokenMissing = false;
           ++index;
           break;
         }
@@ -236,7 +238,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
           break;
       }
 
-      if(currentValue >= 0)
+      if(currentValue >= 0 && !endTokenMissing)
       {
         if(currentRange.lastValue < 0)
         {

@@ -165,7 +165,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
     public int IndexOf(object value)
     {
-      if(value == null)
+      if(value == null || !Contains(value))
         return -1;
       
       int index = GetInteger(value);

@@ -74,10 +74,9 @@ namespace Intel.DAL.Common.DataTree.Tnl
                             TnlOpCast cast = TnlOpCast.CreateTnlOpCast(compiledChildOps[i], type);
                             compiledChildOps[i] = cast;
                         }
-                        listType = ETnlType.Generic;
-                        break;
                     }
                 }
+                listType = type;
             }
         }
 		

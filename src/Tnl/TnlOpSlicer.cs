@@ -131,7 +131,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             ETnlType sType = children[sliceeIndex].ResultType;
             if (sType == ETnlType.Generic)
             {
-                if (children[sliceeIndex] == null)
+                if (subject == null)
                 {
                     return null;
                 }
