@@ -149,6 +149,10 @@ namespace DataTree.Tests
             Assert.True(nav.MoveToFirstChild());
             Assert.Equal("inner", nav.Id);
             Assert.Equal(1, loader.Loads);
+
+            // a loaded vertex cloned without its subtree has no children
+            Assert.False(new TreeNav(root.GetChild(0).CloneVertex("copy", false)).MoveToFirstChild());
+            Assert.Equal(1, loader.Loads);
         }
 
         [Fact]

@@ -58,6 +58,12 @@ namespace DataTree.Tests
             Assert.True(after.MoveToFirstChild());
             Assert.Equal("h", after.Id);
             Assert.False(after.MoveToNextSiblingVertex());
+
+            // the aberrant access flags read back alone, whatever other flags are set
+            TreeVertex flagged = F.CreateVertex("flagged", 4, 0);
+            flagged.Poly = EPoly.Size;
+            flagged.AberrantAccess = EAberrantAccess.WithBinding;
+            Assert.Equal(EAberrantAccess.WithBinding, flagged.AberrantAccess);
         }
 
         [Fact]

@@ -220,7 +220,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
     public override EAberrantAccess AberrantAccess
     {
-      get { return (EAberrantAccess)((uint)_flags >> 4); }
+      get { return (EAberrantAccess)((uint)(_flags & (EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding)) >> 4); }
       set {
         if (IsPetrified)
           throw new DataTreePetrifiedException("Aberrant Access flags");

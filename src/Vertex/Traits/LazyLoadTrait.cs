@@ -495,7 +495,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
                              };
             if (_loadedVertex != null)
             {
-                cloned._loadedVertex = _loadedVertex.CloneVertex();
+                cloned._loadedVertex = _loadedVertex.CloneVertex(name, subtree);
             }
             return cloned;
         }

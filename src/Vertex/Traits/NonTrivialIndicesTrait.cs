@@ -49,9 +49,9 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         internal override void SetIndices(IndexList indices)
         {
-            _indices = indices;
             if (Size != indices.Count)
                 throw new DataTreeException("Logical indices must be the same size as the vertex.");
+            _indices = indices;
         }
 
         #endregion
