@@ -362,7 +362,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                     {
                         throw new TnlCastBadInputException(ETnlType.List, ETnlType.Str);
                     }
-                    string str = TnlResultLib.CreateTnlResultList(obj as System.Collections.IList).AsStr;
+                    string str = TnlResultLib.CreateTnlResultList(listToStr as System.Collections.IList).AsStr;
                     return str;
 
                 case NODE_TO_BOOL: //always trueish
