@@ -50,7 +50,7 @@ namespace Intel.DAL.Common.DataTree
     }
 
     [System.Serializable]
-    internal class MinderComparer : IEqualityComparer < AncestralMinder > , System.Collections.Generic.IComparer < AncestralMinder >
+    internal class MinderComparer : IEqualityComparer < AncestralMinder > , IComparer < AncestralMinder >
     {
         public static readonly MinderComparer Instance = new MinderComparer ( ) ;
 

@@ -2,7 +2,7 @@ namespace Intel.DAL.Common.DataTree
 {
     internal class BindableSimple : IBindable
     {
-        #region IBindableTarget
+        #region IBindable Members
 
         public TreeVertex BindingVertex { get ; set ; }
         public int BindingSubscript { get ; set ; }

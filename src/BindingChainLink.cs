@@ -6,7 +6,7 @@ namespace Intel.DAL.Common.DataTree
     [ Serializable ]
     internal class BindingChainLink : AncestralMinder
     {
-        /* Individual uniquely bounded trees never share the same instance of bindable, but they could share the same bindable link or semiLink trunk, s.t. in the darknet all
+        /* Individual uniquely bounded trees never share the same instance of bindable, but they could share the same bindable link or semiLink trunk, s.t. all
          * trees sharing the same 'hardwired' base trunk (semiLink) are presumed to all share the same absolute first element of each data_store[] (no non-uniformity for first
          * data element of DataStore for your bindable instance!) But furthermore the requirement must surely be that each tree maintains separate pointers to each accessed
          * DataStore[] buffered subview; which implies that a tree instance must be able to unambiguously determine which one it is in the hierarchy of # trees, which can be

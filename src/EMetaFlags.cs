@@ -32,37 +32,37 @@ namespace Intel.DAL.Common.DataTree
         HasPolymorphicAberrantAccess    = 1 << 9,
 
         /// <summary>
-        /// Indicates that specific <see cref="Custom id"/> is customized (not default). More space-efficient than
+        /// Indicates that specific <see cref="TreeVertex.CustomId"/> is customized (not default). More space-efficient than
         /// storing value in binding.
         /// </summary>
         HasPolymorphicCustomId          = 1 << 10,
 
         /// <summary>
-        /// Indicates that specific <see cref="Offset"/> is customized (not default). More space-efficient than
+        /// Indicates that specific <see cref="TreeVertex.Offset"/> is customized (not default). More space-efficient than
         /// storing value in binding.
         /// </summary>
         HasPolymorphicOffset            = 1 << 11,
 
         /// <summary>
-        /// Indicates that specific <see cref="Size"/> is customized (not default). More space-efficient than
+        /// Indicates that specific <see cref="TreeVertex.Size"/> is customized (not default). More space-efficient than
         /// storing value in binding.
         /// </summary>
         HasPolymorphicSize              = 1 << 12,
 
         /// <summary>
-        /// Indicates that specific <see cref="Subscripts"/> is customized (not default). More space-efficient than
+        /// Indicates that specific <see cref="TreeVertex.Subscripts"/> is customized (not default). More space-efficient than
         /// storing value in binding.
         /// </summary>
         HasPolymorphicSubscripts        = 1 << 13,
 
         /// <summary>
-        /// Indicates that specific <see cref="Tags"/> is customized (not default). More space-efficient than
+        /// Indicates that specific <see cref="ITreeVertexTags"/> is customized (not default). More space-efficient than
         /// storing value in binding.
         /// </summary>
         HasPolymorphicTags              = 1 << 14,
 
         /// <summary>
-        /// Indicates that specific <see cref="Children"/> is customized (not default). More space-efficient than
+        /// Indicates that specific <see cref="TreeVertex.Children"/> is customized (not default). More space-efficient than
         /// storing value in binding.
         /// </summary>
         HasPolymorphicChildren          = 1 << 15,

@@ -112,7 +112,7 @@ namespace Intel.DAL.Common.DataTree
         /// Bind a TreeVertex or IBindable to a DataStore for frame 0. 
         /// </summary>
         /// <param name="bindable">Object containing data; typically a TreeVertex.</param>
-        /// <param name="data">Yield bound to the TreeVertex/bindable</param>
+        /// <param name="data">Data bound to the TreeVertex/bindable</param>
         /// <param name="offset">Increment this vertex's offset by this much</param>
         internal void Bind(IBindable bindable, DataStore data, long offset)
         {
@@ -123,7 +123,7 @@ namespace Intel.DAL.Common.DataTree
         /// Bind a TreeVertex or IBindable to a DataStore for the given frame. 
         /// </summary>
         /// <param name="bindable">Object containing data; typically a TreeVertex.</param>
-        /// <param name="data">Yield bound to the TreeVertex/bindable</param>
+        /// <param name="data">Data bound to the TreeVertex/bindable</param>
         /// <param name="offset">Increment this vertex's offset by this much</param>
         /// <param name="frame">The frame to bind the vertex to</param>
         internal void Bind(IBindable bindable, DataStore data, long offset, int frame)
@@ -371,21 +371,21 @@ namespace Intel.DAL.Common.DataTree
                     _frames[frame].Add(null);
                 }
 
-                int circumspectIndex = frameDescriptorData == FrameDescriptorSoloData ? bindingIndex : frameDescriptorData;
+                int sourceIndex = frameDescriptorData == FrameDescriptorSoloData ? bindingIndex : frameDescriptorData;
 
                 // recall that _framesDescriptor[i] = k where k != i because the data
                 // was a duplicate of the data at index k, and we do not create a new data index for it, we just point to the
                 // existing data
                 for (int iFrame = 0; iFrame < _frames.Count; iFrame++)
                 {
-                    if (_frames[iFrame].Count > circumspectIndex)
+                    if (_frames[iFrame].Count > sourceIndex)
                     {
-                        DataStore clone = _frames[iFrame][circumspectIndex];
-                        if ((object)clone != null)
+                        DataStore sourceData = _frames[iFrame][sourceIndex];
+                        if ((object)sourceData != null)
                         {
-                            DataStore dataForBinding = clone.CreateSizeClone();
-                            _frames[frame][circumspectIndex] = dataForBinding;
-                            if (circumspectIndex != bindingIndex)
+                            DataStore dataForBinding = sourceData.CreateSizeClone();
+                            _frames[frame][sourceIndex] = dataForBinding;
+                            if (sourceIndex != bindingIndex)
                             {
                                 _frames[frame][bindingIndex] = dataForBinding;
                             }

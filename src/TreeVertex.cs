@@ -107,7 +107,7 @@ namespace Intel.DAL.Common.DataTree
         public abstract EAberrantAccess AberrantAccess { get; set; }
 
         /// <summary>
-        /// Polynomial type
+        /// Polymorphic behaviours of the vertex
         /// </summary>
         public abstract EPoly Poly { get; set; }
 

@@ -1,9 +1,6 @@
 namespace Intel.DAL.Common.DataTree
 {
-    using System ;
-    using System.Collections.Concurrent ;
     using System.Collections.Generic ;
-    using Vertex.Traits ;
 
     internal static class TreeVertexTags
     {
@@ -73,24 +70,24 @@ namespace Intel.DAL.Common.DataTree
             return keys ;
         }
 
-        public static void InitTags ( ref TagsDictionary _tags , Dictionary < string , string > tags )
+        public static void InitTags ( ref TagsDictionary tags , Dictionary < string , string > newTags )
         {
-            if ( _tags != null )
+            if ( tags != null )
             {
-                _tags.Clear ( ) ;
+                tags.Clear ( ) ;
             }
             else
             {
-                _tags = new TagsDictionary ( ) ;
+                tags = new TagsDictionary ( ) ;
             }
 
-            if ( tags != null )
+            if ( newTags != null )
             {
-                foreach ( var kvp in tags )
+                foreach ( var kvp in newTags )
                 {
                     if ( kvp.Value != null )
                     {
-                        _tags [ kvp.Key ] = kvp.Value ;
+                        tags [ kvp.Key ] = kvp.Value ;
                     }
                 }
             }
@@ -144,22 +141,22 @@ namespace Intel.DAL.Common.DataTree
             }
         }
 
-        public static void SetTags(ref TagsDictionary _tags, IEnumerable < KeyValuePair < string , string >> tags )
+        public static void SetTags(ref TagsDictionary tags, IEnumerable < KeyValuePair < string , string >> pairs )
         {
-            if ( _tags == null )
+            if ( tags == null )
             {
-                _tags = new TagsDictionary ( ) ;
+                tags = new TagsDictionary ( ) ;
             }
 
-            foreach ( var tagCommaSepPair in tags )
+            foreach ( var pair in pairs )
             {
-                if ( tagCommaSepPair.Value != null )
+                if ( pair.Value != null )
                 {
-                    _tags [ tagCommaSepPair.Key ] = tagCommaSepPair.Value ;
+                    tags [ pair.Key ] = pair.Value ;
                 }
-                else if ( _tags != null )
+                else if ( tags != null )
                 {
-                    _tags.Remove ( tagCommaSepPair.Key ) ;
+                    tags.Remove ( pair.Key ) ;
                 }
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using Intel.DAL.Common.DataTree;
 
 namespace Intel.DAL.Common.DataTree
 {
@@ -23,7 +22,7 @@ namespace Intel.DAL.Common.DataTree
         /// <returns></returns>
         public override string ToString()
         {
-            return string.IsNullOrEmpty(Description) ? EnumString : "" + EnumString + " (" + Description + ")";
+            return string.IsNullOrEmpty(Description) ? EnumString : EnumString + " (" + Description + ")";
         }
     }
 }

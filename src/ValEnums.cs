@@ -244,14 +244,14 @@ namespace Intel.DAL.Common.DataTree
     {
       try
       {
-        SortedDictionary<BitData, ValEnumEntry> oldEnums = new SortedDictionary<BitData, ValEnumEntry>(BitDataValueComparer.Instance);
+        SortedDictionary<BitData, ValEnumEntry> resizedEnums = new SortedDictionary<BitData, ValEnumEntry>(BitDataValueComparer.Instance);
         foreach (KeyValuePair<BitData, ValEnumEntry> entry in _enums)
         {
-          ((BitData)entry.Key).BitSize = size;
-          oldEnums.Add(entry.Key, entry.Value);
+          entry.Key.BitSize = size;
+          resizedEnums.Add(entry.Key, entry.Value);
         }
 
-        _enums = oldEnums;
+        _enums = resizedEnums;
       }
       catch (ArgumentException)
       {
