@@ -74,11 +74,11 @@ namespace Intel.DAL.Common.DataTree
         /// "Setting 'Name' on this borrowed vertex is not allowed; ...".
         /// </summary>
         internal const string MessageFormat = "Setting '{0}' on this borrowed vertex is not allowed; try changing the call to the Factory that created this vertex";
-        public DataTreeVertexPropertyException(string property) : base(String.Format(Intel.DAL.Common.DataTree.DataTreeVertexPropertyException.MessageFormat, property))
+        public DataTreeVertexPropertyException(string property) : base(String.Format(MessageFormat, property))
         {
         }
 
-        public DataTreeVertexPropertyException(string property, Exception inner) : base(String.Format(Intel.DAL.Common.DataTree.DataTreeVertexPropertyException.MessageFormat, property), inner)
+        public DataTreeVertexPropertyException(string property, Exception inner) : base(String.Format(MessageFormat, property), inner)
         {
         }
 
@@ -96,11 +96,11 @@ namespace Intel.DAL.Common.DataTree
         /// Formats the property name into the message, so "Value" gives "Cannot modify the 'Value'
         /// property on vertex because it is petrified".
         /// </summary>
-        public DataTreePetrifiedException(string property) : base(String.Format("Cannot modify the '{0}' property on vertex because it is petrified", property))
+        public DataTreePetrifiedException(string property) : base(String.Format(MessageFormat, property))
         {
         }
  
-        public DataTreePetrifiedException(string property, Exception inner) : base(String.Format("Cannot modify the '{0}' property on vertex because it is petrified", property), inner)
+        public DataTreePetrifiedException(string property, Exception inner) : base(String.Format(MessageFormat, property), inner)
         {
         }
 

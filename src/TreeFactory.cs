@@ -14,8 +14,6 @@ namespace Intel.DAL.Common.DataTree
     {
         public static readonly TreeFactory Default = new TreeFactory ( ) ;
 
-        #region Original
-
         public TreeVertex CreateVertex ( string name )
         {
             return new VertexDefault ( name , null ) ;
@@ -67,12 +65,10 @@ namespace Intel.DAL.Common.DataTree
 
         public TreeNav CreateTreeFromXmlFile ( string filePath )
         {
-            TreeNav nav ;
             using ( var fileStream = File.OpenRead ( filePath ) )
             {
-                nav = new TreeXmlReader ( ).ReadFromXml ( fileStream );
+                return new TreeXmlReader ( ).ReadFromXml ( fileStream );
             }
-            return nav;
         }
 
         public TreeNav CreateCopyOfRemoteTree ( TreeNav remoteTreeNav )
@@ -188,8 +184,6 @@ namespace Intel.DAL.Common.DataTree
             return vertex ;
         }
 
-        #endregion Original
-
         public TreeNav CreateMergedTree ( IList<TreeNav> subtrees , string commonRootVertexName )
         {
             if ( subtrees == null || subtrees.Count == 0 )
@@ -224,13 +218,13 @@ namespace Intel.DAL.Common.DataTree
 
                         foreach ( var child in childrenToMove )
                         {
-                            RelocatedVertex ( vertex , child , ref vertexOffset ) ;
+                            RelocateVertex ( vertex , child , ref vertexOffset ) ;
                         }
                     }
                 }
                 else
                 {
-                    RelocatedVertex ( vertex , subtree.BindingVertex , ref vertexOffset ) ;
+                    RelocateVertex ( vertex , subtree.BindingVertex , ref vertexOffset ) ;
                 }
             }
             vertex.Size = vertexOffset ;
@@ -241,7 +235,7 @@ namespace Intel.DAL.Common.DataTree
             return new TreeNav ( vertex , new TreeNavContext ( contexts ) ) ;
         }
 
-        private static void RelocatedVertex ( TreeVertex parent , TreeVertex child , ref long offset )
+        private static void RelocateVertex ( TreeVertex parent , TreeVertex child , ref long offset )
         {
             if ( child.Size == 0 )
             {

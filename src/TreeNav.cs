@@ -126,8 +126,8 @@ namespace Intel.DAL.Common.DataTree
             if (vertex == null)
                 throw new ArgumentNullException("vertex","Cannot create a navigator on a null vertex");
             _vertex = vertex;
-            IndexList indicies = _vertex.Subscripts;
-            _currentSubscript = indicies == null ? -1 : indicies.First;
+            IndexList subscripts = _vertex.Subscripts;
+            _currentSubscript = subscripts == null ? Constants.SubscriptNull : subscripts.First;
             _currentContext = context;
         }
 
@@ -300,7 +300,7 @@ namespace Intel.DAL.Common.DataTree
 
         //--------------------------------------------------------------------------------
         /// <summary>
-        /// An optional constant that describes the bit indicies values
+        /// An optional constant that describes the bit indices values
         /// </summary>
         /// <remarks>Used for IndexListStandard initialization for Read/Write</remarks>
         public string Indices
@@ -403,9 +403,9 @@ namespace Intel.DAL.Common.DataTree
         }
 
         //--------------------------------------------------------------------------------
-        /// <by-design>
+        /// <summary>
         /// Flag for adoption policy; intended for verification/validation tools.
-        /// </by-design>
+        /// </summary>
         public bool IsAdopted
         {
             get { return _vertex.IsAdopted; }
@@ -417,10 +417,10 @@ namespace Intel.DAL.Common.DataTree
         }
 
         //--------------------------------------------------------------------------------
-        /// <by-design>
+        /// <summary>
         /// Flag providing the metadata that this vertex is a shortcut gate, which is useful
         /// for table listing/flattening tools.
-        /// </by-design>
+        /// </summary>
         public bool IsShortcutGate
         {
             get { return _vertex.IsShortcutGate; }
@@ -439,11 +439,11 @@ namespace Intel.DAL.Common.DataTree
         }
 
         //--------------------------------------------------------------------------------
-        /// <by-design>
+        /// <summary>
         /// Returns true iff (Offset == 0, and Size == Parent.Size, and Map == null)
         /// This can be useful for optimization of read/write operations,
         /// and also to determine if a vertex is useful for nav.Read()
-        /// </by-design>
+        /// </summary>
         public bool HasTrivialMap
         {
             get { return _vertex.HasTrivialMap; }
@@ -910,13 +910,11 @@ namespace Intel.DAL.Common.DataTree
             TnlOperation op = compiledOp as TnlOperation;
             // Only a TnlOperation can be run. Any other implementation, or null, throws
             // ArgumentException naming what was passed.
-            if ((op = compiledOp as TnlOperation) == null)
+            if (op == null)
                 throw new ArgumentException("Unable to evaluate " + (compiledOp == null ? "null operation" : "compiled Op of type " + compiledOp.GetType().FullName + "; expecting a TnlOperation object"));
             // No user references are supplied, so the expression can reach only the tree starting
             // at this navigator.
-            Dictionary<string, object> userReferences = null;
-            TnlEvaluator tnlEvaluator = new TnlEvaluator(op, this, userReferences);
-            return tnlEvaluator.Evaluate();
+            return new TnlEvaluator(op, this, null).Evaluate();
         }
 
         //--------------------------------------------------------------------------------
@@ -1864,7 +1862,7 @@ namespace Intel.DAL.Common.DataTree
                 _vertex = _vertex.Parent;
                 // Without a minder the parent reverts to its first subscript, or -1. Example:
                 // after entering from regs[3], the navigator comes back on regs[0].
-                _currentSubscript = _vertex.Subscripts == null ? -1 : _vertex.Subscripts.First;
+                _currentSubscript = _vertex.Subscripts == null ? Constants.SubscriptNull : _vertex.Subscripts.First;
             }
             return true;
         }
