@@ -151,7 +151,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
                 return keys;
             }
 
-            var result = new System.Collections.Generic.List<string>(_tags.Count + keys.Length);
+            var result = new List<string>(_tags.Count + keys.Length);
 
             foreach (var pair in _tags)
             {
@@ -181,7 +181,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
                 return pairs;
             }
 
-            var result = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
+            var result = new List<KeyValuePair<string, string>>();
 
             foreach (var pair in _tags)
             {
@@ -210,7 +210,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
                 return Vertex.GetTagsAsFlatArray();
             }
 
-            var result = new System.Collections.Generic.List<string>();
+            var result = new List<string>();
 
             foreach (var pair in _tags)
             {
