@@ -220,19 +220,19 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
     public override EAberrantAccess AberrantAccess
     {
-      get { return (EAberrantAccess)((uint)(_flags & (EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding)) >> 4); }
+      get { return (EAberrantAccess)((uint)(_flags & (EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding)) >> Constants.AberrantAccessBitShift); }
       set {
         if (IsPetrified)
           throw new DataTreePetrifiedException("Aberrant Access flags");
 
         _flags = (_flags & ~(EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding))
-                          | ((EMetaFlags)((uint)value << 4) & (EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding));
+                          | ((EMetaFlags)((uint)value << Constants.AberrantAccessBitShift) & (EMetaFlags.HasAberrantAccess | EMetaFlags.HasAberrantAccessWithBinding));
       }
     }
 
     public override EPoly Poly
     {
-      get { return (EPoly)((uint)_flags >> 9); }
+      get { return (EPoly)((uint)_flags >> Constants.PolyBitShift); }
       set 
       {
         if (IsPetrified)
@@ -241,7 +241,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
         const EMetaFlags polyFlags = EMetaFlags.HasPolymorphicAberrantAccess | EMetaFlags.HasPolymorphicCustomId
                           | EMetaFlags.HasPolymorphicOffset | EMetaFlags.HasPolymorphicSize | EMetaFlags.HasPolymorphicSubscripts
                           | EMetaFlags.HasPolymorphicTags | EMetaFlags.HasPolymorphicChildren;
-        _flags = (_flags & ~polyFlags) | ((EMetaFlags)((uint)value << 9) & polyFlags);
+        _flags = (_flags & ~polyFlags) | ((EMetaFlags)((uint)value << Constants.PolyBitShift) & polyFlags);
       }
     }
 
@@ -386,7 +386,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
       // Vertex shall be petrified before it is cloned;
       // and it is cloned when it is borrowed
-      // repular vertices SHALL NEVER HAVE BORROWERS
+      // regular vertices SHALL NEVER HAVE BORROWERS
       // therefore descendents that own their children also own them privately,
       // which means that child tests for children are sufficient and correct
 
@@ -554,7 +554,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
         if (_childrenHashByName != null)
           AddChildToHash(child);
-        else if (_children.Count >= _threshHoldOfChildrenCountForHash)
+        else if (_children.Count >= Constants.StartHashingChildrenThreshold)
         {
           _childrenHashByName = new Dictionary<string, TreeVertex>(StringComparer.OrdinalIgnoreCase);
           foreach (TreeVertex vertex in _children)
@@ -654,17 +654,17 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
     internal override int GetNextSubscript(TreeNav nav)
     {
-      return -1;
+      return Constants.SubscriptNull;
     }
 
     internal override int GetFirstSubscript(TreeNav nav)
     {
-      return -1;
+      return Constants.SubscriptNull;
     }
 
     internal override bool ContainsSubscript(TreeNav nav, int subscript)
     {
-      return subscript == -1;
+      return subscript == Constants.SubscriptNull;
     }
 
     internal override int GetCustomId(TreeNav nav)
@@ -729,7 +729,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
     {
       leavingVertex.ExitBelow(nav);
       nav.RawVertexOverride = this;
-      nav.RawSubscriptOverride = -1;
+      nav.RawSubscriptOverride = Constants.SubscriptNull;
       if (nav.IsDataPortValid)
         AdjustDataPortEnter(nav);
       return true;
@@ -739,7 +739,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
     {
       leavingVertex.ExitAcross(nav);
       nav.RawVertexOverride = this;
-      nav.RawSubscriptOverride = -1;
+      nav.RawSubscriptOverride = Constants.SubscriptNull;
       if (nav.IsDataPortValid)
         AdjustDataPortEnter(nav);
       return true;
@@ -770,7 +770,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
     #region Internals
     void AdjustDataPortEnter(TreeNav nav)
     {
-      // entering a vertex that is repular, indices are trivial, but we can still adjust the port
+      // entering a vertex that is regular, indices are trivial, but we can still adjust the port
       long offset = GetOffset(nav); // note that once it is time to deal with non-trivial maps
       // here will be the place to resolve them; we may need to invalidate or choose between
       if (offset >= 0)
@@ -786,7 +786,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
     void AdjustDataPortExit(TreeNav nav)
     {
-      // leaving a vertex that is repular, and indices are trivial, but we can still adjust the port
+      // leaving a vertex that is regular, and indices are trivial, but we can still adjust the port
       long offset = GetOffset(nav); // note that once it is time to deal with non-trivial maps
       // here will be the place to resolve them; we may need to invalidate or choose between
 
@@ -802,7 +802,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
           nav.InvalidateDataPort(); //adopted data can't use the port at all;
       }
       else
-        // leaving a vertex that is not repular while the port is valid...
+        // leaving a vertex that is not regular while the port is valid...
         // the following check is NOT necessary, but we want to elide the instantiation of dataport offsets
         // for all nav stack frames when a single complex map happens to be set
         nav.InvalidateDataPort();
@@ -822,7 +822,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
     internal override bool TrySubscriptNew(TreeNav nav, int newSubscript, bool throwException)
     {
       // only valid value for newSubscript is -1 [trivial subscripts]
-      return newSubscript == -1;
+      return newSubscript == Constants.SubscriptNull;
     }
 
     internal override bool TrySubscriptJump(TreeNav nav, int relativePositionJump)
@@ -889,8 +889,6 @@ namespace Intel.DAL.Common.DataTree.Vertex
     #endregion
 
     #region Fields
-    const int _threshHoldOfChildrenCountForHash = 4;
-
     string _name;
     string _element;
     int _size;

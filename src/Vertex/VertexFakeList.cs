@@ -66,7 +66,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
         {
             get
             {
-                return "#..#";
+                return Constants.FakeVertexListSecretName;
             }
             set
             {
@@ -322,7 +322,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
         public override TreeVertex GetFirstChild(TreeNav nav, string name, int subscript)
         {
-            if (subscript == -1)
+            if (subscript == Constants.SubscriptNull)
             {
                 return _children[0];
             }
@@ -339,7 +339,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
 
         public override TreeVertex[] GetChildren(TreeNav nav, string name, int subscript)
         {
-            if (subscript == -1)
+            if (subscript == Constants.SubscriptNull)
             {
                 return _children.ToArray();
             }

@@ -332,7 +332,7 @@ namespace Intel.DAL.Common.DataTree.Vertex
                 Vertex = this,
             });
 
-            nav.RawSubscriptOverride = -1;
+            nav.RawSubscriptOverride = Constants.SubscriptNull;
         }
 
         internal override void ExitAcross(TreeNav nav)

@@ -642,7 +642,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
                              Subscript = nav.CurrentSubscript,
                              Vertex = nav.BindingVertex
                          });
-            nav.RawSubscriptOverride = -1;
+            nav.RawSubscriptOverride = Constants.SubscriptNull;
         }
 
         internal override void ExitAcross(TreeNav nav)

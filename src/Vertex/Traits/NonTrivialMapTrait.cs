@@ -48,7 +48,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
         {
             leavingVertex.ExitBelow(nav);
             nav.RawVertexOverride = this;
-            nav.RawSubscriptOverride = -1;
+            nav.RawSubscriptOverride = Constants.SubscriptNull;
             if (nav.IsDataPortValid)
             {
                 nav.InvalidateDataPort();
@@ -60,7 +60,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
         {
             leavingVertex.ExitAcross(nav);
             nav.RawVertexOverride = this;
-            nav.RawSubscriptOverride = -1;
+            nav.RawSubscriptOverride = Constants.SubscriptNull;
             if (nav.IsDataPortValid)
             {
                 nav.InvalidateDataPort();

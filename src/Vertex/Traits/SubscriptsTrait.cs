@@ -44,17 +44,17 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         internal override int GetFirstSubscript(TreeNav nav)
         {
-            return (_subscripts == null) ? -1 : _subscripts.First;
+            return (_subscripts == null) ? Constants.SubscriptNull : _subscripts.First;
         }
 
         internal override int GetNextSubscript(TreeNav nav)
         {
-            return _subscripts == null ? -1 : _subscripts.GetNextIndex(nav.CurrentSubscript);
+            return _subscripts == null ? Constants.SubscriptNull : _subscripts.GetNextIndex(nav.CurrentSubscript);
         }
 
         internal override bool ContainsSubscript(TreeNav nav, int subscript)
         {
-            return _subscripts != null ? _subscripts.ContainsIndex(subscript) : subscript == -1;
+            return _subscripts != null ? _subscripts.ContainsIndex(subscript) : subscript == Constants.SubscriptNull;
         }
 
         internal override long GetOffset(TreeNav nav)
@@ -67,7 +67,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
         {
             if (base.EnterAbove(nav, leavingVertex))
             {
-                nav.RawSubscriptOverride = (_subscripts != null) ? _subscripts.First : -1;
+                nav.RawSubscriptOverride = (_subscripts != null) ? _subscripts.First : Constants.SubscriptNull;
                 return true;
             }
             return false;
@@ -77,7 +77,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
         {
             if (base.EnterAcross(nav, leavingVertex))
             {
-                nav.RawSubscriptOverride = (_subscripts != null) ? _subscripts.First : -1;
+                nav.RawSubscriptOverride = (_subscripts != null) ? _subscripts.First : Constants.SubscriptNull;
                 return true;
             }
             return false;
@@ -107,7 +107,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
                     throw new DataTreeException("Data port offset went negative");
                 }
             }
-            nav.RawSubscriptOverride = -1;
+            nav.RawSubscriptOverride = Constants.SubscriptNull;
         }
 
         internal override void ExitBelow(TreeNav nav)
@@ -123,7 +123,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
             {
                 nav.Pop();
                 nav.Push(new AncestralMinder { Subscript = nav.CurrentSubscript });
-                nav.RawSubscriptOverride = -1;
+                nav.RawSubscriptOverride = Constants.SubscriptNull;
             }
         }
 
@@ -134,7 +134,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
 
         internal override bool TrySubscriptFirst(TreeNav nav)
         {
-            int first = _subscripts != null ? _subscripts.First : -1;
+            int first = _subscripts != null ? _subscripts.First : Constants.SubscriptNull;
             return TrySubscriptNew(nav, first, false);
         }
 
@@ -169,7 +169,7 @@ namespace Intel.DAL.Common.DataTree.Vertex.Traits
                             " only has valid these valid subscripts: " + _subscripts);
                 }
             }
-            else if (newSubscript == -1)
+            else if (newSubscript == Constants.SubscriptNull)
             {
                 nav.RawSubscriptOverride = newSubscript;
             }
