@@ -11,11 +11,11 @@ namespace Intel.DAL.Common.DataTree.Tnl {
         SquareBracket = 4,
 
         // Used exclusively for locators
-        _locatorOpEq = (int)ETnlOpId.compeq << 8,
-        _locatorOpNe = (int)ETnlOpId.compne << 8,
-        _locatorOpGe = (int)ETnlOpId.compge << 8,
-        _locatorOpGt = (int)ETnlOpId.compgt << 8,
-        _locatorOpLe = (int)ETnlOpId.comple << 8,
-        _locatorOpLt = (int)ETnlOpId.complt << 8,
+        _locatorOpEq = (int)ETnlOpId.compeq << TnlConstants.ShiftCountCompScopeChar,
+        _locatorOpNe = (int)ETnlOpId.compne << TnlConstants.ShiftCountCompScopeChar,
+        _locatorOpGe = (int)ETnlOpId.compge << TnlConstants.ShiftCountCompScopeChar,
+        _locatorOpGt = (int)ETnlOpId.compgt << TnlConstants.ShiftCountCompScopeChar,
+        _locatorOpLe = (int)ETnlOpId.comple << TnlConstants.ShiftCountCompScopeChar,
+        _locatorOpLt = (int)ETnlOpId.complt << TnlConstants.ShiftCountCompScopeChar,
     }
 }

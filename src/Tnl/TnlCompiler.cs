@@ -138,7 +138,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                 case TnlParserConstants.NavigatorMap:
                     result = new TnlOpNavigatorMap();
                     break;
-                case TnlParserConstants.NavigatorPathway:
+                case TnlParserConstants.NavigatorPath:
                     result = new TnlOpNavigatorPath();
                     break;
                 case TnlParserConstants.Add:
@@ -159,7 +159,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                 case TnlParserConstants.Cast:
                     result = new TnlOpCast((token as TnlTokenCast).ResultType);                    
                     break;
-                case TnlParserConstants.CheckExistance:
+                case TnlParserConstants.CheckExistence:
                     result = new TnlOpNotNullCheckAndNotEmptyListCheck();
                     break;
                 case TnlParserConstants.CompareStrictEqual:
@@ -279,10 +279,10 @@ namespace Intel.DAL.Common.DataTree.Tnl
                 case TnlParserConstants.Size:
                     result = new TnlOpNavigatorSize();
                     break;
-                case TnlParserConstants.StartsWith:
+                case TnlParserConstants.NavigatorChildren:
                     result = new TnlOpNavigatorChildren();
                     break;
-                case TnlParserConstants.StartsWithLevel2:
+                case TnlParserConstants.NavigatorAncestors:
                     result = new TnlOpNavigatorAncestors();
                     break;
                 case TnlParserConstants.Sizer:

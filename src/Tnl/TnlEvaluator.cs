@@ -201,8 +201,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                 _opPtr++;
             }
 
-            object r = evalStack[evalPtr];
-            return r;
+            return evalStack[evalPtr];
         }
 
         public TnlResult Evaluate()

@@ -49,7 +49,7 @@ namespace Intel.DAL.Common.DataTree.Tnl {
             }
             else {
                 name = id;
-                subscript = -1;
+                subscript = Constants.SubscriptNull;
             }
         }
 
@@ -276,9 +276,9 @@ namespace Intel.DAL.Common.DataTree.Tnl {
                         }
                     }
 
-                    TreeNav firstChild = depthNav.CloneNav();
-                    if (firstChild.MoveToNextSiblingVertex()) {
-                        search.Push(firstChild);
+                    TreeNav nextSibling = depthNav.CloneNav();
+                    if (nextSibling.MoveToNextSiblingVertex()) {
+                        search.Push(nextSibling);
                     }
                 }
                 while (depthNav.MoveToFirstChild());

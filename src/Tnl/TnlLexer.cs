@@ -150,7 +150,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             SkipWhitespace();
             int id = At('!') ? TnlParserConstants.Not
                    : At('~') ? TnlParserConstants.BitwiseNot
-                   : At('?') ? TnlParserConstants.CheckExistance
+                   : At('?') ? TnlParserConstants.CheckExistence
                    : 0;
             if (id == 0)
                 return ParseDot();

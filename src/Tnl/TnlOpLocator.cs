@@ -47,7 +47,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             children = new TnlOperation[2];
             children[subjectIndex] = compiledChildren[subjectIndex];
 
-            List<TnlOperation> compareChildren = new List<TnlOperation>() { new TnlOpLabelLookup("^locatorA"), compiledChildren[matchIndex] }; 
+            List<TnlOperation> compareChildren = new List<TnlOperation>() { new TnlOpLabelLookup(TnlConstants.LABEL_LOCATOR_ARGA), compiledChildren[matchIndex] }; 
             children[matchIndex] = TnlOpCompare.GetOperation(op, compareChildren);
             children[matchIndex] = children[matchIndex].Compile(
                 compareChildren,
@@ -102,7 +102,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                         {
                             foreach (object subElement in element as TnlIndexRange)
                             {
-                                locatorEval.SetVar("^locatorA", subElement);
+                                locatorEval.SetVar(TnlConstants.LABEL_LOCATOR_ARGA, subElement);
                                 bool? match = locatorEval.EvaluateToObj() as bool?;
                                 if (match.HasValue && match.Value)
                                 {
@@ -113,7 +113,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                         }
                         else
                         {
-                            locatorEval.SetVar("^locatorA", element);
+                            locatorEval.SetVar(TnlConstants.LABEL_LOCATOR_ARGA, element);
                             bool? match = locatorEval.EvaluateToObj() as bool?;
                             if (match.HasValue && match.Value)
                             {

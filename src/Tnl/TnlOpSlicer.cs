@@ -250,11 +250,11 @@ namespace Intel.DAL.Common.DataTree.Tnl
                 if (obj is TnlIndexRange)
                 {
                     TnlIndexRange range = obj as TnlIndexRange;
-                    ((IndexList)result).AppendRange(range.First, range.Last);
+                    result.AppendRange(range.First, range.Last);
                 }
                 else if (obj is BitData)
                 {
-                    ((IndexList)result).AppendIndex((int)((BitData)obj).ToUInt32());
+                    result.AppendIndex((int)((BitData)obj).ToUInt32());
                 }
                 else
                 {
