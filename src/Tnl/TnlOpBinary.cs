@@ -78,7 +78,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             }
 
             //evaluate immediate num + num
-            TnlOperation tnlOperation = this as TnlOperation;
+            TnlOperation tnlOperation = this;
             if (children[0].IsImmediate && children[1].IsImmediate)
             {
                 TnlEvaluator evaluator = new TnlEvaluator();

@@ -112,7 +112,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
         {
             try
             {
-                int upperNibble = cast >> 4;
+                int upperNibble = cast >> TnlResultConst.Shift;
                 fromType = (ETnlType)upperNibble;
                 int lowerNibble = cast & 0x0F;
                 toType = (ETnlType)lowerNibble;
@@ -203,12 +203,12 @@ namespace Intel.DAL.Common.DataTree.Tnl
 
         private static int GetCastId(ETnlType fromType, ETnlType toType)
         {
-            return ((int)fromType << 4) | (int)toType;
+            return ((int)fromType << TnlResultConst.Shift) | (int)toType;
         }
 
         public static bool IsCastSupported(ETnlType fromType, ETnlType toType, out int castType)
         {
-            castType = ((int)fromType << 4) | (int)toType;
+            castType = ((int)fromType << TnlResultConst.Shift) | (int)toType;
             if ((fromType != ETnlType.Null) &&
                 (toType != ETnlType.Null) &&
                 (toType != ETnlType.Generic) &&
@@ -362,8 +362,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
                     {
                         throw new TnlCastBadInputException(ETnlType.List, ETnlType.Str);
                     }
-                    string str = TnlResultLib.CreateTnlResultList(listToStr as System.Collections.IList).AsStr;
-                    return str;
+                    return TnlResultLib.CreateTnlResultList(listToStr as System.Collections.IList).AsStr;
 
                 case NODE_TO_BOOL: //always trueish
                     if (!(obj is TreeNav))

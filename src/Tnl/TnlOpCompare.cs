@@ -106,7 +106,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             this.operandA = compiledChildren[0];
             this.operandB = compiledChildren[1];
 
-            TnlOperation tnlOperation = this as TnlOperation;
+            TnlOperation tnlOperation = this;
             if(operandA.IsImmediate && operandB.IsImmediate)
             {
                 TnlEvaluator evaluator = new TnlEvaluator();

@@ -127,7 +127,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
         public override object Evaluate(TnlEvaluator evaluator)
         {
             TreeNav nav = evaluator.DotStackTop as TreeNav;
-            predicateEvaluator = new TnlEvaluator((TnlOperation)null, (TreeNav)null, evaluator.varTable);
+            predicateEvaluator = new TnlEvaluator(null, null, evaluator.varTable);
             if (dependentPredicateOp) // must compile
             {
                 string str = evaluator.Pop() as string;

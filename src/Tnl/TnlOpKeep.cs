@@ -72,7 +72,7 @@ namespace Intel.DAL.Common.DataTree.Tnl
             if (list == null)
             {
                 list = new List<object>();
-                ((List<object>)list).Add(o);
+                list.Add(o);
             }
 
             TnlEvaluator filterEvaluator = new TnlEvaluator(op, evaluator);
