@@ -6,16 +6,6 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
 {
     internal class TreeBinaryReader : BinaryReader
     {
-        private const short Element = 1;
-        private const short Indices = 2;
-        private const short Map = 4;
-        private const short Subscript = 8;
-        private const short Children = 16;
-        private const short CustomId = 32;
-        private const short Data = 64;
-        private const short ValEnums = 128;
-        private const short ShortcutGate = 256;
-
         public TreeBinaryReader(Stream input)
             : base(input)
         { 
@@ -32,7 +22,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
 
         private TreeVertex ReadVertex()
         {
-            short exitBits = ReadInt16();
+            var flags = (EVertexFlags)ReadInt16();
 
             var desc = new TreeVertexDescriptor();
 
@@ -41,44 +31,44 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
             desc.Size = ReadInt64();
             desc.Tags = ReadTags();
 
-            if ((exitBits & Element) == Element)
+            if ((flags & EVertexFlags.HasElement) == EVertexFlags.HasElement)
             {
                 desc.Element = ReadString();
             }
 
-            if ((exitBits & CustomId) == CustomId)
+            if ((flags & EVertexFlags.HasCustomId) == EVertexFlags.HasCustomId)
             {
                 desc.CustomId = ReadInt32();
             }
 
-            if ((exitBits & Indices) == Indices)
+            if ((flags & EVertexFlags.HasIndices) == EVertexFlags.HasIndices)
             {
                 desc.Indices = ReadIndexList();
             }
 
-            if ((exitBits & Map) == Map)
+            if ((flags & EVertexFlags.HasMap) == EVertexFlags.HasMap)
             {
                 desc.Map = ReadIndexList();
             }
 
-            if ((exitBits & Subscript) == Subscript)
+            if ((flags & EVertexFlags.HasSubscripts) == EVertexFlags.HasSubscripts)
             {
                 desc.Subscripts = ReadIndexList();
             }
 
-            if ((exitBits & ValEnums) == ValEnums)
+            if ((flags & EVertexFlags.HasValEnums) == EVertexFlags.HasValEnums)
             {
                 desc.ValEnums = ReadValEnums();
             }
 
-            if ((exitBits & ShortcutGate) == ShortcutGate)
+            if ((flags & EVertexFlags.IsShortcutGate) == EVertexFlags.IsShortcutGate)
             {
                 desc.IsShortcutGate = true;
             }
 
             var retVal = _factory.CreateVertex(desc);
 
-            if ((exitBits & Data) == Data)
+            if ((flags & EVertexFlags.HasValue) == EVertexFlags.HasValue)
             {
                 _context = _context ?? new TreeNavContext();
 
@@ -101,7 +91,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
                 }
             }
 
-            if ((exitBits & Children) == Children)
+            if ((flags & EVertexFlags.HasChildren) == EVertexFlags.HasChildren)
             {
                 var childCount = ReadInt32();
 
@@ -146,7 +136,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
             return retVal;
         }
 
-        private DataTree.ValEnums ReadValEnums()
+        private ValEnums ReadValEnums()
         {
             var xmlId = ReadString();
             var isFlags = ReadBoolean();
@@ -163,7 +153,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Binary
                 valEnums.Add(bitData, new ValEnumEntry { EnumString = enumValue, Description = description });
             }
 
-            return new DataTree.ValEnums(valEnums, xmlId, isFlags);
+            return new ValEnums(valEnums, xmlId, isFlags);
         }
 
         private BitData ReadBitData()
