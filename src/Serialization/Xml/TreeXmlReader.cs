@@ -25,7 +25,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         // text and streams are read alike: indentation and comments carry nothing
         private static readonly XmlReaderSettings ReaderSettings = new XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true };
 
-        private static readonly HashSet<string> SpecialKeywords = new HashSet<string> { "_value", "_tag", "_valenum", "_valenums", "_valflag", "_valflags", "_text", "_borrow", "_description" };
+        private static readonly HashSet<string> SpecialKeywords = new HashSet<string> { TreeXmlKeywords.Value, TreeXmlKeywords.Tag, TreeXmlKeywords.ValEnum, TreeXmlKeywords.ValEnums, TreeXmlKeywords.ValFlag, TreeXmlKeywords.ValFlags, TreeXmlKeywords.Text, TreeXmlKeywords.Borrow, TreeXmlKeywords.Description };
 
         public TreeXmlReader(bool legacy)
         {
@@ -72,7 +72,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             {
                 if (finalReader != null)
                 {
-                    ((IDisposable)finalReader).Dispose();
+                    finalReader.Dispose();
                 }
             }
 
@@ -221,23 +221,23 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         {
             if (asElement && !SpecialKeywords.Contains(keyword))
             {
-                TryMoveToAttribute("value");
+                TryMoveToAttribute(TreeXmlAttributes.Value);
             }
 
             string val = _reader.Value;
 
             switch (keyword)
             {
-                case "_name":
+                case TreeXmlKeywords.Name:
                     node.SetNameWithShorthand(val);
                     break;
-                case "_description":
+                case TreeXmlKeywords.Description:
                     ParseDescription(node, asElement);
                     break;
-                case "_customid":
+                case TreeXmlKeywords.CustomId:
                     node.CustomId = (int)(long)ReadBitData(val);
                     break;
-                case "_shortcutgate":
+                case TreeXmlKeywords.ShortcutGate:
                     if (val == "true")
                     {
                         node.IsShortcutGate = true;
@@ -247,49 +247,49 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                         ParseError("Invalid value for _shortcutgate");
                     }
                     break;
-                case "_tag":
+                case TreeXmlKeywords.Tag:
                     ParseTag(node, asElement);
                     break;
-                case "_tags":
+                case TreeXmlKeywords.Tags:
                     node.AddTags(val);
                     break;
-                case "_value":
+                case TreeXmlKeywords.Value:
                     ParseValue(node, asElement);
                     break;
-                case "_size":
+                case TreeXmlKeywords.Size:
                     node.SetSize(val);
                     break;
-                case "_indices":
+                case TreeXmlKeywords.Indices:
                     node.SetIndices(val);
                     break;
-                case "_map":
+                case TreeXmlKeywords.Map:
                     node.SetMap(val);
                     break;
-                case "_subscripts":
+                case TreeXmlKeywords.Subscripts:
                     node.SetSubscripts(val);
                     break;
-                case "_offset":
+                case TreeXmlKeywords.Offset:
                     node.SetOffset(val);
                     break;
-                case "_valenum":
-                    ParseValEnum(node, asElement, keyword, "enum");
+                case TreeXmlKeywords.ValEnum:
+                    ParseValEnum(node, asElement, keyword, TreeXmlAttributes.Enum);
                     break;
-                case "_valenums":
-                    ParseValEnums(node, asElement, keyword, "_valenum", "enum");
+                case TreeXmlKeywords.ValEnums:
+                    ParseValEnums(node, asElement, keyword, TreeXmlKeywords.ValEnum, TreeXmlAttributes.Enum);
                     break;
-                case "_valflag":
-                    ParseValEnum(node, asElement, keyword, "flag");
+                case TreeXmlKeywords.ValFlag:
+                    ParseValEnum(node, asElement, keyword, TreeXmlAttributes.Flag);
                     break;
-                case "_valflags":
-                    ParseValEnums(node, asElement, keyword, "_valflag", "flag");
+                case TreeXmlKeywords.ValFlags:
+                    ParseValEnums(node, asElement, keyword, TreeXmlKeywords.ValFlag, TreeXmlAttributes.Flag);
                     break;
-                case "_text":
+                case TreeXmlKeywords.Text:
                     ParseTextTag(node, asElement);
                     break;
-                case "_xmlid":
+                case TreeXmlKeywords.XmlId:
                     SetXmlId(val, node);
                     break;
-                case "_borrow":
+                case TreeXmlKeywords.Borrow:
                     AddBorrowedChild(node, asElement);
                     break;
                 case "_datatree":
@@ -331,12 +331,12 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 ParseError("Keyword '_tag' cannot be used in an attribute");
             }
 
-            TryMoveToAttribute("key");
+            TryMoveToAttribute(TreeXmlAttributes.Key);
 
             string key = _reader.Value;
             string value;
 
-            if (_reader.MoveToAttribute("value"))
+            if (_reader.MoveToAttribute(TreeXmlAttributes.Value))
             {
                 value = _reader.Value;
             }
@@ -367,11 +367,11 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         {
             if (asElement)
             {
-                TryMoveToAttribute("data");
+                TryMoveToAttribute(TreeXmlAttributes.Data);
                 var data = ReadBitData(_reader.Value);
 
                 // array value
-                if (_reader.MoveToAttribute("ancestry"))
+                if (_reader.MoveToAttribute(TreeXmlAttributes.Ancestry))
                 {
                     node.AddAncestralValue(_reader.Value, data);
                 }
@@ -406,14 +406,14 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             var valEnumsNode = new TreeXmlNode("ValEnums", pluralKeyword)
             {
                 ValEnums = new Dictionary<BitData, ValEnumEntry>(),
-                ValEnumsAreFlags = attribute == "flag"
+                ValEnumsAreFlags = attribute == TreeXmlAttributes.Flag
             };
 
-            TryMoveToAttribute("_xmlid");
+            TryMoveToAttribute(TreeXmlKeywords.XmlId);
             var xmlId = _reader.Value;
 
             // description is really optional here
-            if (_reader.MoveToAttribute("description"))
+            if (_reader.MoveToAttribute(TreeXmlAttributes.Description))
             {
                 valEnumsNode.ValEnumsDescription = _reader.Value;
             }
@@ -443,7 +443,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 ParseError("Keyword '" + keyword + "' cannot be used in an attribute");
             }
 
-            TryMoveToAttribute("value");
+            TryMoveToAttribute(TreeXmlAttributes.Value);
             var val = _reader.Value;
 
             TryMoveToAttribute(attribute);
@@ -451,12 +451,12 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
             var desc = string.Empty;
 
-            if (_reader.MoveToAttribute("description"))
+            if (_reader.MoveToAttribute(TreeXmlAttributes.Description))
             {
                 desc = _reader.Value;
             }
 
-            node.ValEnumsAreFlags = attribute == "flag";
+            node.ValEnumsAreFlags = attribute == TreeXmlAttributes.Flag;
             node.ValEnums.Add(ReadBitData(val), new ValEnumEntry { EnumString = valEnum, Description = desc });
         }
 
@@ -470,7 +470,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             // element
             else
             {
-                if (_reader.MoveToAttribute("value"))
+                if (_reader.MoveToAttribute(TreeXmlAttributes.Value))
                 {
                     node.Description = _reader.Value;
                 }
@@ -511,9 +511,9 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 ParseError("Keyword '_text' cannot be used in an attribute");
             }
 
-            var key = "_text";
+            var key = TreeXmlKeywords.Text;
 
-            if (_reader.MoveToAttribute("key"))
+            if (_reader.MoveToAttribute(TreeXmlAttributes.Key))
             {
                 key = _reader.Value;
             }
@@ -567,7 +567,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
             while (_reader.MoveToNextAttribute())
             {
-                if (_reader.Name == "_vertex")
+                if (_reader.Name == TreeXmlKeywords.Vertex)
                 {
                     borrowedNode.BorrowedNodeXmlId = _reader.Value;
                     node.AddChild(borrowedNode);

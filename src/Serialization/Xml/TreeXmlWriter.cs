@@ -61,61 +61,61 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             
             if (TnlFindLib.IsValidName(nav.Name))
             {
-                writer.WriteAttributeString("_name", nav.Name);
+                writer.WriteAttributeString(TreeXmlKeywords.Name, nav.Name);
             }
             else
             {
-                writer.WriteAttributeString("_name", "_node('" + nav.Name + "')");
+                writer.WriteAttributeString(TreeXmlKeywords.Name, "_node('" + nav.Name + "')");
             }
 
             // write indices if exist
             if (nav.BindingVertex.GetIndices() != null)
             {
-                writer.WriteAttributeString("_indices", nav.BindingVertex.GetIndices().ToString());
+                writer.WriteAttributeString(TreeXmlKeywords.Indices, nav.BindingVertex.GetIndices().ToString());
             }
             else if (!string.IsNullOrEmpty(nav.Indices))
             {
-                writer.WriteAttributeString("_indices", nav.Indices);
+                writer.WriteAttributeString(TreeXmlKeywords.Indices, nav.Indices);
             }
             else if (_legacy && nav.Size > 0)
             {
-                writer.WriteAttributeString("_indices", ((nav.Size - 1) + ":0"));
+                writer.WriteAttributeString(TreeXmlKeywords.Indices, ((nav.Size - 1) + ":0"));
             }
             else if (_legacy && nav.Size == 0)
             {
-                writer.WriteAttributeString("_indices", string.Empty);
+                writer.WriteAttributeString(TreeXmlKeywords.Indices, string.Empty);
             }
             else if (!_legacy && nav.Size > 0)
             {
-                writer.WriteAttributeString("_size", nav.Size.ToString());
+                writer.WriteAttributeString(TreeXmlKeywords.Size, nav.Size.ToString());
             }
             
             if (nav.Map != null)
             {
-                writer.WriteAttributeString("_map", nav.Map.ToString());
+                writer.WriteAttributeString(TreeXmlKeywords.Map, nav.Map.ToString());
             }
             else if (nav.Offset >= 0)
             {
-                writer.WriteAttributeString("_offset", nav.Offset.ToString());
+                writer.WriteAttributeString(TreeXmlKeywords.Offset, nav.Offset.ToString());
             }
             else if (nav.IsAdopted)
             {
-                writer.WriteAttributeString("_map", string.Empty);
+                writer.WriteAttributeString(TreeXmlKeywords.Map, string.Empty);
             }
             
             if (nav.Subscripts != null)
             {
-                writer.WriteAttributeString(_legacy ? "_instances" : "_subscripts", nav.Subscripts.ToString());
+                writer.WriteAttributeString(_legacy ? "_instances" : TreeXmlKeywords.Subscripts, nav.Subscripts.ToString());
             }
 
             if (nav.CustomId != 0)
             {
-                writer.WriteAttributeString("_customid", "0x" + nav.CustomId.ToString("X"));
+                writer.WriteAttributeString(TreeXmlKeywords.CustomId, "0x" + nav.CustomId.ToString("X"));
             }
 
             if (!_legacy && nav.IsShortcutGate)
             {
-                writer.WriteAttributeString("_shortcutgate", "true");
+                writer.WriteAttributeString(TreeXmlKeywords.ShortcutGate, "true");
             }
 
             if (includeMetadata)
@@ -173,7 +173,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
             foreach (var tagPair in nav.GetTagsAsKeyValuePairs())
             {
-                if (tagPair.Key == "_text")
+                if (tagPair.Key == TreeXmlKeywords.Text)
                 {
                     rawTextTags = rawTextTags ?? new List<KeyValuePair<string, string>>();
                     rawTextTags.Add(tagPair);
@@ -194,9 +194,9 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         {
             foreach (var tag in elementTags)
             {
-                writer.WriteStartElement("_tag");
-                writer.WriteAttributeString("key", tag.Key);
-                writer.WriteAttributeString("value", tag.Value);
+                writer.WriteStartElement(TreeXmlKeywords.Tag);
+                writer.WriteAttributeString(TreeXmlAttributes.Key, tag.Key);
+                writer.WriteAttributeString(TreeXmlAttributes.Value, tag.Value);
                 writer.WriteEndElement();
             }
         }
@@ -220,13 +220,13 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             
             if (valEnums.IsFlags)
             {
-                keyword = "_valflag";
-                attribute = "flag";
+                keyword = TreeXmlKeywords.ValFlag;
+                attribute = TreeXmlAttributes.Flag;
             }
             else
             {
-                keyword = "_valenum";
-                attribute = "enum";
+                keyword = TreeXmlKeywords.ValEnum;
+                attribute = TreeXmlAttributes.Enum;
             }
 
             foreach (var key in valEnums.GetValueKeys())
@@ -240,9 +240,9 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
                 }
 
                 writer.WriteStartElement(keyword);
-                writer.WriteAttributeString("value", key.ToHex());
+                writer.WriteAttributeString(TreeXmlAttributes.Value, key.ToHex());
                 writer.WriteAttributeString(attribute, enumString);
-                writer.WriteAttributeString("description", description);
+                writer.WriteAttributeString(TreeXmlAttributes.Description, description);
                 writer.WriteEndElement();
             }
         }
@@ -260,11 +260,11 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
                 if (val != null)
                 {
-                    writer.WriteStartElement("_value");
-                    writer.WriteAttributeString("data", val.ToHex());
+                    writer.WriteStartElement(TreeXmlKeywords.Value);
+                    writer.WriteAttributeString(TreeXmlAttributes.Data, val.ToHex());
                     if (isArray)
                     {
-                        writer.WriteAttributeString("ancestry", nav.Id);
+                        writer.WriteAttributeString(TreeXmlAttributes.Ancestry, nav.Id);
                     }
                     writer.WriteEndElement();
                     written = true;
@@ -281,9 +281,9 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
 
             if (obj != null)
             {
-                writer.WriteStartElement("_tag");
-                writer.WriteAttributeString("key", "obj");
-                writer.WriteAttributeString("value", obj.GetType().ToString());
+                writer.WriteStartElement(TreeXmlKeywords.Tag);
+                writer.WriteAttributeString(TreeXmlAttributes.Key, "obj");
+                writer.WriteAttributeString(TreeXmlAttributes.Value, obj.GetType().ToString());
                 writer.WriteEndElement();
             }
         }
