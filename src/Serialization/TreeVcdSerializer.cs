@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Intel.DAL.Common.BinaryUtilities;
 using Intel.DAL.Common.DataTree.Serialization.Vcd;
 
 namespace Intel.DAL.Common.DataTree.Serialization

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using TreeVertex = Intel.DAL.Common.DataTree.TreeVertex;
 using Intel.DAL.Common.BinaryUtilities;
 
 

@@ -593,18 +593,18 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
         {
             ScopedChildren = ScopedChildren ?? new Dictionary<string, List<TreeXmlNode>>();
 
-            List<TreeXmlNode> scopeChilden;
+            List<TreeXmlNode> scopeChildren;
             if (!ScopedChildren.ContainsKey(node.Scope))
             {
-                scopeChilden = new List<TreeXmlNode>();
-                ScopedChildren.Add(node.Scope, scopeChilden);
+                scopeChildren = new List<TreeXmlNode>();
+                ScopedChildren.Add(node.Scope, scopeChildren);
             }
             else
             {
-                scopeChilden = ScopedChildren[node.Scope];
+                scopeChildren = ScopedChildren[node.Scope];
             }
 
-            scopeChilden.Add(node);
+            scopeChildren.Add(node);
         }
 
         public void AddTag(string key, string value)
@@ -773,7 +773,7 @@ namespace Intel.DAL.Common.DataTree.Serialization.Xml
             while (subscriptIx < text.Length && text[subscriptIx] != '[') subscriptIx++; // empty body
             string name = text.Substring(0, subscriptIx);
 
-            int subscript = -1; // a name without brackets has no subscript
+            int subscript = Constants.SubscriptNull; // a name without brackets has no subscript
             if (subscriptIx < text.Length)
             {
                 int startIx = subscriptIx;
